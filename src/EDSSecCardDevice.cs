@@ -193,7 +193,7 @@ namespace WeldaVia
 				}
 				// The device still answers, so it is marked connected without reselecting an
 				// applet. m_appletType, m_cardStatus and m_XMCID keep their current values.
-				if ( EDSDK.EdsSecConnectionCheck( m_deviceRef ) == 0 )
+				if ( EDSDK.EDSDK.EdsSecConnectionCheck( m_deviceRef ) == 0 )
 				{	// 実際に繋がっている
 					ValidConnetion	= true;
 					return	m_connectAppletStatus;
@@ -204,7 +204,7 @@ namespace WeldaVia
 				m_cardStatus = EnumCardStatus.kEnumCardStatus_Invalid;
 				// デバイスのカウント
 				uint deviceCount;
-				m_connectAppletStatus = EDSDK.EdsSecGetDeviceCount( out deviceCount );
+				m_connectAppletStatus = EDSDK.EDSDK.EdsSecGetDeviceCount( out deviceCount );
 				if ( m_connectAppletStatus != 0 )
 				{
 					return	m_connectAppletStatus;
@@ -215,18 +215,18 @@ namespace WeldaVia
 				{
 					// The device reference is created once and reused. Only DisconnectApplet
 					// releases it and sets it back to zero.
-					m_connectAppletStatus = EDSDK.EdsSecCreateDevice( 0, out m_deviceRef );
+					m_connectAppletStatus = EDSDK.EDSDK.EdsSecCreateDevice( 0, out m_deviceRef );
 				}
 
 				//----
 				// カードへの接続
 				if ( m_connectAppletStatus == 0 )
 				{
-					m_connectAppletStatus = EDSDK.EdsSecConnect( m_deviceRef );
+					m_connectAppletStatus = EDSDK.EDSDK.EdsSecConnect( m_deviceRef );
 				}
 
 				EDSDK.EdsSecCardInfo cardInfo;
-				m_connectAppletStatus = EDSDK.EdsSecGetCardInfo( m_deviceRef, out cardInfo );
+				m_connectAppletStatus = EDSDK.EDSDK.EdsSecGetCardInfo( m_deviceRef, out cardInfo );
 				if ( m_connectAppletStatus == 0 )
 				{
 					m_cardSerial = cardInfo.cardSerialNumber;
@@ -237,7 +237,7 @@ namespace WeldaVia
 				if ( m_connectAppletStatus == 0 )
 				{
 					// OSK
-					m_connectAppletStatus = EDSDK.EdsSecSelectApplet(m_deviceRef, EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet);
+					m_connectAppletStatus = EDSDK.EDSDK.EdsSecSelectApplet(m_deviceRef, EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet);
 					// The OSK applet is tried first, and DVKVerification only when OSK cannot be
 					// selected. If neither selects, the method returns with the connection still
 					// invalid.
@@ -248,7 +248,7 @@ namespace WeldaVia
 					else
 					{
 						// 予備アプレット
-						m_connectAppletStatus = EDSDK.EdsSecSelectApplet(m_deviceRef, EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification);
+						m_connectAppletStatus = EDSDK.EDSDK.EdsSecSelectApplet(m_deviceRef, EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification);
 						if ( m_connectAppletStatus == 0 )
 						{
 							valiedApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification;
@@ -272,10 +272,10 @@ namespace WeldaVia
 					switch ( valiedApplet )
 					{
 						case EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification:
-							m_connectAppletStatus = EDSDK.EdsSecAuthentication( m_deviceRef, idm_kTest8bytes, 8 );
+							m_connectAppletStatus = EDSDK.EDSDK.EdsSecAuthentication( m_deviceRef, idm_kTest8bytes, 8 );
 							break;
 						case EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet:
-							m_connectAppletStatus = EDSDK.EdsSecAuthentication( m_deviceRef, idm8bytes, 8 );
+							m_connectAppletStatus = EDSDK.EDSDK.EdsSecAuthentication( m_deviceRef, idm8bytes, 8 );
 							break;
 						default:
 							m_connectAppletStatus = 1;
@@ -295,7 +295,7 @@ namespace WeldaVia
 					if ( valiedApplet == EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet )
 					{
 						// 業務アプレット
-						EDSDK.EdsSecGetXMCInfo( m_deviceRef, 0, out xmcInfo );
+						EDSDK.EDSDK.EdsSecGetXMCInfo( m_deviceRef, 0, out xmcInfo );
 						m_XMCID		= xmcInfo.XMCID;
 					}
 					// カードの機能状態
@@ -338,12 +338,12 @@ namespace WeldaVia
 				// カードアプレットから切断する
 				//--------------------------------------------------------------------
 
-				EDSDK.EdsSecDisconnect(m_deviceRef);
+				EDSDK.EDSDK.EdsSecDisconnect(m_deviceRef);
 
 				// デバイス参照をキャンセル
 				if ( m_deviceRef != IntPtr.Zero)
 				{
-					EDSDK.EdsSecReleaseDevice( m_deviceRef );
+					EDSDK.EDSDK.EdsSecReleaseDevice( m_deviceRef );
 				}
 				m_deviceRef = IntPtr.Zero;
 
@@ -366,7 +366,7 @@ namespace WeldaVia
 			error = ConnectApplet();
 			if ( error == 0 )
 			{	// 取り敢えず繋がってる
-				error = EDSDK.EdsSecConnectionCheck( m_deviceRef );
+				error = EDSDK.EDSDK.EdsSecConnectionCheck( m_deviceRef );
 				if ( error != 0 )
 				{	// 実際は繋がってない
 					DisconnectApplet();
@@ -420,7 +420,7 @@ namespace WeldaVia
 				// The progress callback is attached to the source stream before verification, so
 				// progress reaches currentVerifyProgressCallBack.
 				error = EDSDKOriginal.EdsSetProgressCallback( inSrcStream, verifyProgressCallback, EDSDKOriginal.EdsProgressOption.Periodically, IntPtr.Zero);
-				error = EDSDK.EdsSecVerifyImage(m_deviceRef,inSrcStream, out outResult, out outResultDesc);
+				error = EDSDK.EDSDK.EdsSecVerifyImage(m_deviceRef,inSrcStream, out outResult, out outResultDesc);
 			}
 			ErrorChecker(error);
 			return error;
@@ -435,7 +435,7 @@ namespace WeldaVia
 			uint	error;
 			lock (this)
 			{
-				error = EDSDK.EdsSecUserLogin( m_deviceRef, inUserName, inPassWord, out retryCount );
+				error = EDSDK.EDSDK.EdsSecUserLogin( m_deviceRef, inUserName, inPassWord, out retryCount );
 			}
 			ErrorChecker(error);
 			return error;
@@ -449,7 +449,7 @@ namespace WeldaVia
 			uint	error;
 			lock (this)
 			{
-				error = EDSDK.EdsSecUserLogout( m_deviceRef );
+				error = EDSDK.EDSDK.EdsSecUserLogout( m_deviceRef );
 			}
 			ErrorChecker(error);
 			return error;
@@ -462,7 +462,7 @@ namespace WeldaVia
 			uint	error;
 			lock (this)
 			{
-				error = EDSDK.EdsSecChangeRegisteredUserPassWord( m_deviceRef, inUserName, inOldPW, inNewPW );
+				error = EDSDK.EDSDK.EdsSecChangeRegisteredUserPassWord( m_deviceRef, inUserName, inOldPW, inNewPW );
 			}
 			ErrorChecker(error);
 			return error;
@@ -478,7 +478,7 @@ namespace WeldaVia
 			{
 				// Same order as VerifyImage, using the decrypt progress delegate.
 				error = EDSDKOriginal.EdsSetProgressCallback( inSrcStream, decryptoProgressCallback, EDSDKOriginal.EdsProgressOption.Periodically, IntPtr.Zero);
-				error = EDSDK.EdsSecDecription( m_deviceRef, inSrcStream, inTargetObject, inTargetStream, out imgInfo );
+				error = EDSDK.EDSDK.EdsSecDecription( m_deviceRef, inSrcStream, inTargetObject, inTargetStream, out imgInfo );
 			}
 			ErrorChecker(error);
 			return error;
@@ -492,7 +492,7 @@ namespace WeldaVia
 			uint	error;
 			lock (this)
 			{
-				error = EDSDK.EdsSecGetAppletInfo( m_deviceRef, out outAppletInfo );
+				error = EDSDK.EDSDK.EdsSecGetAppletInfo( m_deviceRef, out outAppletInfo );
 			}
 			ErrorChecker(error);
 			return error;
@@ -508,7 +508,7 @@ namespace WeldaVia
 			{
 				// This passes 0 as the XMC argument, matching the 0 given to EdsSecGetXMCInfo in
 				// ConnectApplet.
-				error = EDSDK.EdsSecBackupLogicalXMC( m_deviceRef, 0, passWord, inTargetStream );
+				error = EDSDK.EDSDK.EdsSecBackupLogicalXMC( m_deviceRef, 0, passWord, inTargetStream );
 			}
 			ErrorChecker(error);
 			return error;

@@ -6,8 +6,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using MosaicDataBase;
-
 namespace CustomControl
 {
     /// <summary>
@@ -729,7 +727,7 @@ namespace CustomControl
                         else
                         {
                             ThumbnailItemUpdateArgs.UpdateType upd = (ModifierKeys & Keys.Control) == Keys.Control && ((IThumbnailItem)control).Selected
-                                ? ThumbnailItemUpdateArgs.UpdateType.UnSelect
+                                ? ThumbnailItemUpdateArgs.UpdateType.NonSelect
                                 : ThumbnailItemUpdateArgs.UpdateType.Select;
                             // With Ctrl held, the host receives SpaceKey instead of Select or
                             // UnSelect. ThumbnailItemUpdateEvent then toggles the item.
