@@ -306,6 +306,10 @@ namespace WeldaVia
 				case EnumTaskType.kEnumTaskType_FileAdd:
 					statusLabel.Text = string.Format("{0}/{1} {2}", e.ProcessIndex, e.TotalProcessCount, Path.GetFileName(e.Task.FilePath()));
 					RefreshList();
+					if (e.ProcessIndex == e.TotalProcessCount)
+					{
+						UpdateCardCommands();
+					}
 					break;
 				case EnumTaskType.kEnumTaskType_Verify:
 					if (m_verifyProgress != null)

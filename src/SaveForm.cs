@@ -585,6 +585,8 @@ namespace WeldaVia
 			//* システム状態チェック
 			if (bSave && string.IsNullOrEmpty(folder) == false)
 			{
+				// Unix (mono) has no ACLs to read: there the write test above decides alone.
+				if (Environment.OSVersion.Platform != PlatformID.Unix)
 				try
 				{
 					// The test write alone is not enough. The ACL must also grant the current user

@@ -901,7 +901,9 @@ namespace CustomControl
         private void Retrieve(object sender, EventArgs e)
         {
             bool isTooltip;
-            if (RetrieveItem == null)
+            // Runs on every Application.Idle: with nothing queued and no resize there is nothing to
+            // fill or repaint, and an unconditional Refresh here would repaint without end.
+            if (RetrieveItem == null || (retrieveItemList == null && !resized))
             {
                 return;
             }
