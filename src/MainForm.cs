@@ -281,6 +281,8 @@ namespace WeldaVia
 		{
 			timerDeviceCheck.Stop();
 			m_taskRunner.Stop();
+			m_cardDevice.deviceConnectStateChanged -= new EventHandler(cardDevice_deviceConnectStateChanged);
+			m_cardDevice.currentVerifyProgressCallBack -= new DllCallBackEventHandler(cardDevice_currentVerifyProgressCallBack);
 		}
 
 		private void menuExit_Click(object sender, EventArgs e)
