@@ -155,6 +155,9 @@ namespace WeldaVia
 				{
 					components.Dispose();
 				}
+				// A closed dialog no longer takes the card's progress: the next save's decryption
+				// would otherwise call into this disposed form and stop.
+				m_cardDevice.currentDecryptoProgressCallBack -= new DllCallBackEventHandler(currentDecryptoProgressCallBack);
 			}
 			base.Dispose( disposing );
 		}
@@ -789,7 +792,12 @@ namespace WeldaVia
 
 		private void SaveForm_Load(object sender, System.EventArgs e)
 		{
-
+			// Under mono a binding writes back to the settings only from a control with a window
+			// handle, which the hidden dbg labels do not get by themselves.
+			foreach (Label label in new Label[] { dbgRadioImageSave, dbgRadioDestFolder, dbgRadioFileName, dbgComboAddStr })
+			{
+				IntPtr handle = label.Handle;
+			}
 		}
 
 		private void radioTgtSelected_CheckedChanged(object sender, System.EventArgs e)
@@ -1145,7 +1153,7 @@ namespace WeldaVia
 			// Without overwrite, an existing target gets "(1)", "(2)" and so on before the
 			// extension, for example x_IMG_0001(1).JPG. The first number whose file does not exist
 			// is used.
-			string outFullPath = m_savePath + @"\" + fileName;
+			string outFullPath = m_savePath + Path.DirectorySeparatorChar + fileName;
 			if(File.Exists(outFullPath) && !m_saveSetting.bOverWrite)
 			{
 				//ファイル名を修正する
@@ -1153,7 +1161,7 @@ namespace WeldaVia
 				string nameStr = Path.GetFileNameWithoutExtension(outFullPath);
 				string extStr = Path.GetExtension(outFullPath);
 
-				string _str = dirStr + "\\" + nameStr;
+				string _str = dirStr + Path.DirectorySeparatorChar + nameStr;
 				int nCnt = 1;
 				while(true)
 				{

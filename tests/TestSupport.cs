@@ -106,9 +106,13 @@ namespace WeldaVia.Tests
             }
         }
 
-        /// <summary>Runs the action, closing and collecting every message box it shows.</summary>
-        public static List<string> Messages(Action action)
+        /// <summary>
+        /// Runs the action, closing and collecting every message box it shows; another open form
+        /// whose type is named is handed once to onForm.
+        /// </summary>
+        public static List<string> Messages(Action action, string formType = null, Action<Form> onForm = null)
         {
+            List<Form> handled = new List<Form>();
             List<string> texts = new List<string>();
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
@@ -120,6 +124,11 @@ namespace WeldaVia.Tests
                     {
                         texts.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
                         form.Close();
+                    }
+                    else if (form.GetType().Name == formType && form.Visible && !handled.Contains(form))
+                    {
+                        handled.Add(form);
+                        onForm(form);
                     }
                 }
             };

@@ -222,5 +222,134 @@ namespace WeldaVia.Tests
                 Assert.Empty(previews);
             }
         }
-    }
+    
+        // ---- card jobs in the window -----------------------------------------------------------
+
+        private static string Status(MainForm form)
+        {
+            return Field<StatusStrip>(form, "statusStrip1").Items[0].Text;
+        }
+
+        [Fact]
+        public void StatusLineFollowsTheCardAndAPulledCardLogsOut()
+        {
+            MainController mc = Reset();
+            string card = Card(NewFolder());
+            using (MainForm form = Open())
+            {
+                WaitFor(() => Status(form) == "Card 0000012345: verification and decryption");
+                Assert.True(Field<ToolStripMenuItem>(form, "menuLogin").Enabled);
+                Assert.False(Field<ToolStripMenuItem>(form, "menuLogout").Enabled);
+                form.Login("operator", "1234");
+                Assert.Equal("Card 0000012345: verification and decryption, logged in as operator", Status(form));
+                Assert.True(Field<ToolStripMenuItem>(form, "menuBackup").Enabled);
+                File.Delete(card);
+                TestSupport.Call(form, "timerDeviceCheck_Tick", null, EventArgs.Empty);
+                WaitFor(() => Status(form) == "No card");
+                Assert.False(mc.LoginStatus);
+                Assert.False(Field<ToolStripMenuItem>(form, "menuVerify").Enabled);
+                Assert.False(Field<ToolStripMenuItem>(form, "menuSave").Enabled);
+            }
+        }
+
+        [Fact]
+        public void CancelStopsTheVerifyTasksThatHaveNotRun()
+        {
+            MainController mc = Reset();
+            string dir = NewFolder();
+            Card(dir, "DVK");
+            List<string> files = new List<string>();
+            for (int i = 0; i < 6; i++) files.Add(Shoot(dir, i + ".JPG", Signed));
+            using (MainForm form = Open(files.ToArray()))
+            {
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                mc.SelectAllThumbnail();
+                Messages(() => TestSupport.Call(form, "menuVerify_Click", null, EventArgs.Empty), "ProgressForm",
+                    progress => ((Button)progress.Controls.Find("buttonCancel", true)[0]).PerformClick());
+                Idle(form);
+                int verified = 0;
+                foreach (string f in files)
+                {
+                    Current(mc, f);
+                    if (mc.IsVerified) verified++;
+                }
+                Assert.InRange(verified, 0, 5);
+            }
+        }
+
+        [Fact]
+        public void LoginIsRefusedWithTheReasonOrDecryptsTheThumbnails()
+        {
+            MainController mc = Reset();
+            string dir = NewFolder();
+            string enc = Shoot(dir, "enc.JPG", Encrypted);
+            Card(dir, "DVK");
+            using (MainForm form = Open(new[] { enc }))
+            {
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                Assert.Equal(new[] { "Authentication of the confirmation card has not done." }, Messages(() => form.Login("operator", "1234")));
+            }
+            Reset();
+            Card(dir, "OSK", 0);
+            using (MainForm form = Open(new[] { enc }))
+            {
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                Assert.StartsWith("Authentication of the NORDEMEX card has not completed", Messages(() => form.Login("operator", "1234"))[0]);
+            }
+            Reset();
+            Card(dir);
+            using (MainForm form = Open(new[] { enc }))
+            {
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                Assert.Equal(new[] { "You can enter only numbers to the passwolrd." }, Messages(() => form.Login("operator", "12a4")));
+                Assert.Equal(new[] { "Incorrect" }, Messages(() => form.Login("operator", "9999")));
+                Assert.False(mc.LoginStatus);
+
+                form.Login("operator", "1234");
+                Assert.True(mc.LoginStatus);
+                Assert.Equal("operator", mc.LoginUserName);
+                Idle(form);
+                Current(mc, enc);
+                Assert.True(mc.IsDecrypted);
+
+                TestSupport.Call(form, "menuLogout_Click", null, EventArgs.Empty);
+                Assert.False(mc.LoginStatus);
+                Current(mc, enc);
+                Assert.False(mc.IsDecrypted);
+            }
+        }
+
+        [Fact]
+        public void PasswordChangeBackupCardInformationAndSaveFromTheWindow()
+        {
+            Reset();
+            string dir = NewFolder();
+            string card = Card(dir);
+            using (MainForm form = Open())
+            {
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                Assert.Equal(new[] { "Failed authentication when retrieving user information." }, Messages(() => form.ChangePassword("operator", "1234", "5678", "5679")));
+                Assert.Equal(new[] { "Incorrect" }, Messages(() => form.ChangePassword("operator", "1111", "5678", "5678")));
+                Assert.Empty(Messages(() => form.ChangePassword("operator", "1234", "5678", "5678")));
+                Assert.Contains("user.operator=5678", File.ReadAllText(card));
+
+                string backup = Path.Combine(dir, "backup.bin");
+                Assert.Equal(new[] { "Authentication user process has not completed" }, Messages(() => form.Backup("secret", backup)));
+                Assert.Equal(new[] { "Authentication user process has not completed" }, Messages(() => TestSupport.Call(form, "menuSave_Click", null, EventArgs.Empty)));
+                form.Login("operator", "5678");
+                Assert.Empty(Messages(() => form.Backup("secret", backup)));
+                Assert.Equal((byte)'X', File.ReadAllBytes(backup)[0]);
+
+                string serial = null;
+                Messages(() => TestSupport.Call(form, "menuCardInfo_Click", null, EventArgs.Empty), "CardInfoForm",
+                    info => { serial = info.Controls.Find("textCardSerial", true)[0].Text; info.Close(); });
+                Assert.Equal("0000012345", serial);
+
+                bool saveShown = false;
+                Messages(() => TestSupport.Call(form, "menuSave_Click", null, EventArgs.Empty), "SaveForm",
+                    save => { saveShown = true; save.Close(); });
+                Assert.True(saveShown);
+            }
+        }
+}
 }
