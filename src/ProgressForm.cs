@@ -108,8 +108,6 @@ namespace WeldaVia
 			m_format = format;
 			m_currentString = "";
 			progressCurrent.Value = 0;
-			progressPage.Maximum = Math.Max(count, 1);
-			progressPage.Value = 0;
 			SetPageProgress(0, count);
 		}
 
