@@ -70,7 +70,7 @@ namespace WeldaVia
 			}
 			else if (m_image != null)
 			{
-				bitmap = m_image.ViewImage(EDSDKOriginal.EdsImageSource.FullView, false, pictureBox1.Width, pictureBox1.Height);
+				bitmap = m_image.ViewImage(EDSDKOriginal.EdsImageSource.FullView, false, ClientSize.Width, ClientSize.Height);
 			}
 			// 表示するものがなければメッセージを表示して閉じる
 			if (bitmap == null)
