@@ -199,9 +199,9 @@ namespace WeldaVia
         }
 
         /// <summary>
-        /// Formats a three-part rational as degrees, minutes and seconds. Only Denominator2 is
-        /// checked. 1 means whole minutes, 0 gives "-", and any other value means fractional
-        /// minutes.
+        /// Formats a three-part rational as degrees, minutes and seconds. Denominator2 1 means whole
+        /// minutes with seconds of their own (e.g. 4500/100 gives 45"), 0 gives "-", and any other
+        /// value, or seconds with denominator 0, means fractional minutes.
         /// </summary>
         private String GetDMSStrFromRational(EDSDKOriginal.EdsRational3 inRational)
         {
@@ -209,11 +209,11 @@ namespace WeldaVia
             string strAngle = "";
             double tempsec;
             long dSec;
-            if (inRational.Denominator2 == 1)
+            if (inRational.Denominator2 == 1 && inRational.Denominator3 != 0)
             {
                 strAngle = String.Format("{0:D2}", inRational.Numerator1) + strDegree
                     + String.Format("{0:D2}", inRational.Numerator2) + "' "
-                    + String.Format("{0:D2}", inRational.Numerator3) + "\" ";
+                    + String.Format("{0:D2}", inRational.Numerator3 / inRational.Denominator3) + "\" ";
 
             }
             else if (inRational.Denominator2 == 0)
@@ -425,15 +425,13 @@ namespace WeldaVia
                             Int64 hour = (Int64)((double)rationalTime.Numerator1 / (double)(rationalTime.Denominator1));
                             Int64 minute = (Int64)((double)rationalTime.Numerator2 / (double)(rationalTime.Denominator2));
                             Int64 second = (Int64)((double)(rationalTime.Numerator3) / (double)(rationalTime.Denominator3));
-                            if ((hour >= 0) && (minute >= 0) && (second >= 0))
+                            // Expects "yyyy:MM:dd". A date stamp in any other form, or an empty
+                            // one, leaves the time at "-".
+                            System.DateTime dt;
+                            if ((hour >= 0) && (minute >= 0) && (second >= 0)
+                                && System.DateTime.TryParseExact(strStr, "yyyy':'MM':'dd", System.Globalization.DateTimeFormatInfo.InvariantInfo,
+                                    System.Globalization.DateTimeStyles.None, out dt))
                             {
-
-
-                                // Expects "yyyy:MM:dd". Any other form throws a FormatException
-                                // that nothing here catches, and the exception skips the handle
-                                // releases at the end of Initialize.
-                                System.DateTime dt = System.DateTime.ParseExact(strStr, "yyyy':'MM':'dd", System.Globalization.DateTimeFormatInfo.InvariantInfo, 
-                                    System.Globalization.DateTimeStyles.None);
                                 m_GPSTime = dt.Date.ToShortDateString();
 
                                 m_GPSTime = m_GPSTime +" "+ String.Format("{0:D2}", hour)
@@ -594,10 +592,10 @@ namespace WeldaVia
                             // calc memory offset
                             xIn = i;
 
-                            // The source is packed RGB with no row padding. The input index uses
-                            // the full source width, but lEdSize.width was reduced to 106 above,
-                            // so cropped reads use that reduced width.
-                            int nIndexIn = (xIn + yIn * lEdSize.width) * 3;
+                            // The source is packed RGB with no row padding, so the input index uses
+                            // the full source width even where lEdSize.width was reduced to 106
+                            // above.
+                            int nIndexIn = (xIn + yIn * lEdImgI.EffectiveRect.size.width) * 3;
                             int nIndexOut = (xOut + yOut * endPosX) * 3 + (nRowThumbSize - endPosX * 3) * yOut;
 
                             // Reverses each pixel from RGB to the BGR byte order that GDI+ 24bpp
@@ -752,14 +750,14 @@ namespace WeldaVia
                     if (!bOrgSize)
                     {
                         double Rate_X, Rate_Y;
-                        // The smaller ratio is used, so the image fills one view dimension and may
-                        // overflow the other. For example 6000x4000 into 600x600 gives ratios 10
-                        // and 6.67, and the result is 900x600.
+                        // The larger ratio is used, so the image fills one view dimension and fits
+                        // inside the other. For example 6000x4000 into 600x600 gives ratios 10
+                        // and 6.67, and the result is 600x400.
                         Rate_X = (double)lEdSize.width / (double)viewW;
                         Rate_Y = (double)lEdSize.height / (double)viewH;
 
                         double Rate = Rate_X;
-                        if (Rate_X <= Rate_Y)
+                        if (Rate_X >= Rate_Y)
                             ;
                         else
                             Rate = Rate_Y;
@@ -924,9 +922,13 @@ namespace WeldaVia
             }
 
             // This check also catches a failed decode, since the size stays 0x0 when GetImageInfo
-            // fails. A memory stream created before that point is not released on this return.
+            // fails. The memory stream and image ref made here are released on this return too.
             if (lEdSize.width <= 0 || lEdSize.height <= 0)
             {
+                if (lMemStream != IntPtr.Zero)
+                    LibraryCom.EdsRelease(lMemStream);
+                if (lImageRef != IntPtr.Zero)
+                    LibraryCom.EdsRelease(lImageRef);
                 return null;
             }
 

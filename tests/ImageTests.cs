@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 using Xunit;
 using static WeldaVia.Tests.TestSupport;
 
@@ -70,7 +71,7 @@ namespace WeldaVia.Tests
                 c.BodySerial = 4242;
                 c.Taken = new DateTime(2025, 7, 8, 9, 10, 11, DateTimeKind.Utc);
                 c.HasGps = true;
-                c.Latitude = 35.5;
+                c.Latitude = 35.5125;
                 c.Longitude = -139.25;
                 c.Altitude = -12.5;
                 c.MultipleExposureShots = 3;
@@ -85,7 +86,7 @@ namespace WeldaVia.Tests
             Assert.Equal(4242u, image.BodyID);
             Assert.True(image.IsValidGPS);
             Assert.StartsWith("35", image.GPSLatitude);
-            Assert.EndsWith("30' 00\" N", image.GPSLatitude);
+            Assert.EndsWith("30' 45\" N", image.GPSLatitude);
             Assert.EndsWith("15' 00\" W", image.GPSLongitude);
             Assert.Equal("-12.50m", image.GPSAltitude);
             Assert.Equal("WGS-84", image.GPSMapDatNum);
@@ -94,6 +95,15 @@ namespace WeldaVia.Tests
             Assert.True(image.IsMulitpleExposure);
             Assert.True(image.MacData);
             Assert.False(image.EncData);
+
+            // a GPS date stamp in another form leaves the time unknown and the rest read
+            byte[] data = File.ReadAllBytes(path);
+            data[Encoding.ASCII.GetString(data).IndexOf("2025:07:08\0", StringComparison.Ordinal) + 4] = (byte)'-';
+            File.WriteAllBytes(path, data);
+            EDSDKImage odd = new EDSDKImage(path);
+            Assert.True(odd.Initialize());
+            Assert.Equal("-", odd.GPSTime);
+            Assert.EndsWith("15' 00\" W", odd.GPSLongitude);
 
             EDSDKImage plain = new EDSDKImage(Shoot(dir, "plain.JPG", c => Encrypted(c)));
             plain.Initialize();
@@ -115,8 +125,8 @@ namespace WeldaVia.Tests
                 EDSDKImage image = new EDSDKImage(path);
                 image.Initialize();
                 Bitmap view = image.ViewImage(EDSDKOriginal.EdsImageSource.FullView, false, 300, 300);
-                Assert.Equal(new Size(450, 300), view.Size);
-                Assert.True(view.GetPixel(10, 150).R > 200 && view.GetPixel(440, 150).B > 200);
+                Assert.Equal(new Size(300, 200), view.Size);
+                Assert.True(view.GetPixel(10, 100).R > 200 && view.GetPixel(290, 100).B > 200);
             }
             EDSDKImage raw = new EDSDKImage(Shoot(dir, "v.CR2"));
             raw.Initialize();
@@ -140,6 +150,7 @@ namespace WeldaVia.Tests
             mc.ThumbSortMode = MainController.EnumThumbSortMode.kEnumThumbSortMode_FileName;
             mc.CreateDispThumbList();
             Assert.Equal(new[] { a, b, c }, mc.DispThumbnailList());
+            Assert.Equal(a, mc.FilePathFromIndex(0));
 
             Current(mc, b);
             EDSDKImage removed = mc.Image;

@@ -213,8 +213,8 @@ namespace WeldaVia.Tests
                 List<PreviewData> previews = Field<List<PreviewData>>(form, "m_previews");
                 Assert.Single(previews);
                 Application.DoEvents();
-                // the 600x400 picture is asked for at the 800x600 window and fills its height
-                Assert.Equal(new System.Drawing.Size(900, 600), ((PictureBox)previews[0].hPreview.Controls[0]).Image.Size);
+                // the 600x400 picture is asked for at the 800x600 window and fits its width
+                Assert.Equal(new System.Drawing.Size(800, 533), ((PictureBox)previews[0].hPreview.Controls[0]).Image.Size);
 
                 File.Delete(gone);
                 Assert.Equal(new[] { "File not found" }, Messages(() => { TestSupport.Call(form, "OpenPreview", 1); Application.DoEvents(); }));
