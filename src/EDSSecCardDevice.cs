@@ -87,8 +87,10 @@ namespace WeldaVia
 			set
 			{
 				// The prior state is kept so CheckDeviceConnection can detect a change and raise
-				// deviceConnectStateChanged. Each set overwrites it, even with the same value.
-				m_validConnetionPre	= m_validConnetion;
+				// deviceConnectStateChanged. Only a real change overwrites it, so setting the same
+				// value again does not hide a change that has not been reported yet.
+				if ( m_validConnetion != value )
+					m_validConnetionPre	= m_validConnetion;
 				m_validConnetion	= value;
 				if ( !m_validConnetion )
 				{
@@ -191,9 +193,10 @@ namespace WeldaVia
 					// without touching the card.
 					return	m_connectAppletStatus;
 				}
-				// The device still answers, so it is marked connected without reselecting an
-				// applet. m_appletType, m_cardStatus and m_XMCID keep their current values.
-				if ( EDSDK.EDSDK.EdsSecConnectionCheck( m_deviceRef ) == 0 )
+				// After a full connect that succeeded, a device that still answers is marked
+				// connected without reselecting an applet. m_appletType, m_cardStatus and m_XMCID
+				// keep their current values. After a failed one, the whole sequence runs again.
+				if ( m_connectAppletStatus == 0 && EDSDK.EDSDK.EdsSecConnectionCheck( m_deviceRef ) == 0 )
 				{	// 実際に繋がっている
 					ValidConnetion	= true;
 					return	m_connectAppletStatus;
@@ -226,10 +229,13 @@ namespace WeldaVia
 				}
 
 				EDSDK.EdsSecCardInfo cardInfo;
-				m_connectAppletStatus = EDSDK.EDSDK.EdsSecGetCardInfo( m_deviceRef, out cardInfo );
 				if ( m_connectAppletStatus == 0 )
 				{
-					m_cardSerial = cardInfo.cardSerialNumber;
+					m_connectAppletStatus = EDSDK.EDSDK.EdsSecGetCardInfo( m_deviceRef, out cardInfo );
+					if ( m_connectAppletStatus == 0 )
+					{
+						m_cardSerial = cardInfo.cardSerialNumber;
+					}
 				}
 
 				//----

@@ -50,6 +50,10 @@ namespace WeldaVia.Tests
             Card(Path.GetDirectoryName(card), "none");
             Assert.Equal(ErrorCode.kErr_UnsupportedCard, Device.CheckDeviceConnection());
             Assert.False(Device.ValidConnetion);
+            Assert.Equal(ErrorCode.kErr_UnsupportedCard, Device.CheckDeviceConnection());
+            Assert.False(Device.ValidConnetion);
+            Card(Path.GetDirectoryName(card));
+            Assert.Equal(0u, Device.CheckDeviceConnection());
         }
 
         [Fact]
@@ -74,6 +78,13 @@ namespace WeldaVia.Tests
                 Assert.Equal(0u, Device.CheckDeviceConnection());
                 Assert.Equal(3, changes);
                 Assert.True(Device.ValidConnetion);
+
+                // two calls that lose the card before the next check still count as one change
+                File.Delete(card);
+                Assert.Equal(ErrorCode.kErr_DeviceNotFound, Device.UserLogin("operator", "1234"));
+                Assert.Equal(ErrorCode.kErr_DeviceNotFound, Device.UserLogin("operator", "1234"));
+                Device.CheckDeviceConnection();
+                Assert.Equal(4, changes);
             }
             finally
             {
