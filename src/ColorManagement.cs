@@ -71,9 +71,16 @@ namespace WeldaVia
             BitmapData bits_ = ioBitmap.LockBits(new Rectangle(0, 0, ioBitmap.Width, ioBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             Bitmap bitmap = ioBitmap; 
 
-            // Any colour space other than AdobeRGB uses the sRGB profile.
-            Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)bitmap.Width, (uint)bitmap.Height, bits_.Scan0, bits_.Scan0, true);
-            ioBitmap.UnlockBits(bits_);
+            // Any colour space other than AdobeRGB uses the sRGB profile. The bitmap is unlocked
+            // even when Apply throws.
+            try
+            {
+                Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)bitmap.Width, (uint)bitmap.Height, bits_.Scan0, bits_.Scan0, true, (uint)bitmap.Width);
+            }
+            finally
+            {
+                ioBitmap.UnlockBits(bits_);
+            }
         }
 
         public void ApplyProfile( Bitmap inBitmap, EnumColorSpace inColorSpace, Bitmap outBitmap)
@@ -81,14 +88,20 @@ namespace WeldaVia
             BitmapData bitsIn = inBitmap.LockBits(new Rectangle(0, 0, inBitmap.Width, inBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             BitmapData bitsOut = outBitmap.LockBits(new Rectangle(0, 0, outBitmap.Width, outBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb); 
             
-            // Both buffers are walked with the output bitmap's size, so the input bitmap must be
-            // at least as large in each dimension.
-            Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)bitsOut.Width, (uint)bitsOut.Height, bitsIn.Scan0, bitsOut.Scan0, true);
-            inBitmap.UnlockBits(bitsIn);
-            outBitmap.UnlockBits(bitsOut);
+            // Both buffers are walked with the output bitmap's size, each row at its own bitmap's
+            // row length, so the input bitmap must be at least as large in each dimension.
+            try
+            {
+                Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)bitsOut.Width, (uint)bitsOut.Height, bitsIn.Scan0, bitsOut.Scan0, true, (uint)bitsIn.Width);
+            }
+            finally
+            {
+                inBitmap.UnlockBits(bitsIn);
+                outBitmap.UnlockBits(bitsOut);
+            }
         }
 
-        private bool Apply(string pICCProfile, uint dwWidth, uint dwHeight, IntPtr pSrc, IntPtr pDst, bool bBmp)
+        private bool Apply(string pICCProfile, uint dwWidth, uint dwHeight, IntPtr pSrc, IntPtr pDst, bool bBmp, uint dwSrcWidth)
         {
 
             // When initialisation failed in the constructor, the bitmap is left unchanged and
@@ -221,19 +234,20 @@ namespace WeldaVia
                                     // bytes. For a width of 10, 30 bytes of pixels become (240 +
                                     // 31) / 32 * 4 = 32 bytes per row.
                                     uint dwLineWidth = (8 * 3 * dwWidth + 31) / 32 * 4;
+                                    uint dwSrcLineWidth = (8 * 3 * dwSrcWidth + 31) / 32 * 4;
                                     uint i;
                                     for (i = 0; i < dwHeight; i++)
                                     {
                                         // GDI+ stores 24bpp pixels as blue, green, red, so
                                         // component 0 points at byte 2 of each pixel and component
                                         // 2 at byte 0.
-                                        inPixmap.baseAddr[0] = new IntPtr(pSrc.ToInt32() + i * dwLineWidth + 2);
-                                        inPixmap.baseAddr[1] = new IntPtr(pSrc.ToInt32() + i * dwLineWidth + 1);
-                                        inPixmap.baseAddr[2] = new IntPtr(pSrc.ToInt32() + i * dwLineWidth + 0);
+                                        inPixmap.baseAddr[0] = new IntPtr(pSrc.ToInt64() + i * dwSrcLineWidth + 2);
+                                        inPixmap.baseAddr[1] = new IntPtr(pSrc.ToInt64() + i * dwSrcLineWidth + 1);
+                                        inPixmap.baseAddr[2] = new IntPtr(pSrc.ToInt64() + i * dwSrcLineWidth + 0);
 
-                                        outPixmap.baseAddr[0] = new IntPtr(pDst.ToInt32() + i * dwLineWidth + 2);
-                                        outPixmap.baseAddr[1] = new IntPtr(pDst.ToInt32() + i * dwLineWidth + 1);
-                                        outPixmap.baseAddr[2] = new IntPtr(pDst.ToInt32() + i * dwLineWidth + 0);
+                                        outPixmap.baseAddr[0] = new IntPtr(pDst.ToInt64() + i * dwLineWidth + 2);
+                                        outPixmap.baseAddr[1] = new IntPtr(pDst.ToInt64() + i * dwLineWidth + 1);
+                                        outPixmap.baseAddr[2] = new IntPtr(pDst.ToInt64() + i * dwLineWidth + 0);
 
                                         status = UCS.UCSMatchPixmap(hXform, ref inPixmap, ref outPixmap, IntPtr.Zero, 0);
                                         // Matching stops at the first row that fails. Rows already

@@ -64,7 +64,9 @@ namespace WeldaVia
             catch (Exception)
             {
                 // An exception here means the SDK could not load, so the user is told the
-                // application cannot start; the code returned is still 2.
+                // application cannot start; the code returned is 2, even after a first call
+                // that succeeded.
+                errorCode = 2;
                 WeldaVia.MyErrorMessage.ShowAppErrorMessage(MyErrorMessage.ApplicationError.kAppError_NotPossibleToStart);
             }
             return errorCode;
@@ -88,6 +90,7 @@ namespace WeldaVia
             }
             catch (Exception)
             {
+                errorCode = 2;
             }
             return errorCode;
         }

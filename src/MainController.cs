@@ -264,8 +264,10 @@ namespace WeldaVia
             lock (this)
             {
                 ThmbnailData timb = PrepareThumbData(index, inFilePath);
-                // A negative index leaves the list unchanged, but true is still returned.
-                if (index >= 0)
+                // A negative index leaves the list unchanged, but true is still returned. A file
+                // that cannot be initialized is not inserted, and false is returned.
+                bRet = timb != null;
+                if (index >= 0 && bRet)
                 {
                     m_thmbnailListALL.Insert(index, timb);
                 }
@@ -288,7 +290,8 @@ namespace WeldaVia
 
                     ThmbnailData timb = PrepareThumbData(index, inFilePath);
 
-                    m_thmbnailListALL.Add(timb);
+                    // A file whose image cannot be initialized is not added.
+                    if (timb != null) m_thmbnailListALL.Add(timb);
                 }
             }
             return bRet;
@@ -333,7 +336,7 @@ namespace WeldaVia
             {
                 if (m_ThumbSortMode == EnumThumbSortMode.kEnumThumbSortMode_FileName)
                 {
-                    return m_thmbnailListALL[m_thmbnailIdxListDISPNoSort[index]].fullPath;
+                    return m_thmbnailListALL[m_thmbnailIdxListDISP[index]].fullPath;
                 }
                 else
                 {
@@ -748,14 +751,16 @@ namespace WeldaVia
                 if (index >= m_thmbnailListALL.Count) continue;
                 ThmbnailData timb = m_thmbnailListALL[index];
                 // index here is a position in the full list. The fresh entry is inserted in front
-                // of the old one, which moves the old one to index + 1 before it is removed. The
-                // new entry re-reads the file, so its verify and decrypt flags start out cleared.
+                // of the old one, which moves the old one to index + 1 before it is removed and
+                // its image released. The new entry re-reads the file, so its verify and decrypt
+                // flags start out cleared. When the file cannot be read again, the old one stays.
                 if (0 == string.Compare(inFilePath, timb.fullPath, true))
                 {
                     //見つけた！！
                     //新しいデータを作成し
-                    InsertFile(index, inFilePath);
+                    if (!InsertFile(index, inFilePath)) break;
                     //古いデータを削除する
+                    timb.image.DisposeAll();
                     m_thmbnailListALL.RemoveAt(index + 1);
                     break;
                 }
@@ -916,6 +921,9 @@ namespace WeldaVia
                                     // away because only tSrcStream is used from here on.
                                     err = m_cardDevice.Decription(tImageStream, EdsSecObject.kEdsSecObject_All, tSrcStream);
                                     timb.image.ReleaseSrcStream(tImageStream);
+                                    // Without the plain data there is nothing to verify, and the
+                                    // decryption error is returned.
+                                    bVerifyNext = (0 == err);
                                 }
                             }
                         }
