@@ -617,9 +617,10 @@ namespace WeldaVia
 						bSave = false;
 					}
 
-					IntPtr pIDL = Marshal.AllocHGlobal(512);
+					IntPtr pIDL = IntPtr.Zero;
 					// Folders directly under the shell's NetHood folder are refused. An exception
-					// anywhere in this block is ignored and leaves bSave unchanged.
+					// anywhere in this block is ignored and leaves bSave unchanged. The shell
+					// allocates the item list, which is freed again after use.
 					Win32API.Shell32.SHGetSpecialFolderLocation(IntPtr.Zero, Win32API.FOLDER_NETHOOD, out pIDL);
 					StringBuilder n = new StringBuilder(SaveForm.MAX_PATH);
 					if (0 != Win32API.Shell32.SHGetPathFromIDList(pIDL, n))
@@ -629,6 +630,7 @@ namespace WeldaVia
 							bSave = false;
 						}
 					}
+					Marshal.FreeCoTaskMem(pIDL);
 				}
 				catch
 				{ }
@@ -731,15 +733,15 @@ namespace WeldaVia
 		/// </remarks>
 		private bool currentDecryptoProgressCallBack(object sender, DllCallBackArgs e)
 		{
-			// When called off the UI thread, this re-posts itself and returns true at once. The
-			// cancel flag is checked only on the UI-thread pass.
+			// When called off the UI thread, this re-posts itself for the progress bar and answers
+			// the DLL at once from the cancel flag.
 			if (this.InvokeRequired)
 			{
 				currentDecryptoProgressCallBackDelegate _call = new currentDecryptoProgressCallBackDelegate(currentDecryptoProgressCallBack);
 				object[] _parm = new object[2] { sender, e };
 				this.BeginInvoke(_call, _parm);
 
-				return true;
+				return !m_cancelProgress;
 			}
 
 			// Returning false asks the DLL to stop decrypting.
@@ -1380,8 +1382,9 @@ namespace WeldaVia
 				_form.callbackAfterDecrypto(
 					index + 1, _count, _orgFullPath, _saveFullPath);
 
-				// Cancel is checked only after the current file has been written and reported. A
-				// cancel therefore takes effect between files and never leaves one half written.
+				// Cancel is checked after the current file has been written and reported. A cancel
+				// during the decryption stops the DLL, and the file is then not written, so none is
+				// ever left half written.
 				_info = _form.IsProcessCanceled();
 				if (_info || err != 0)
 				{

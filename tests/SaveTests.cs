@@ -148,7 +148,7 @@ namespace WeldaVia.Tests
         }
 
         [Fact]
-        public void CancelStopsBetweenFiles()
+        public void CancelStopsTheDecryptionUnderWay()
         {
             string dir = NewFolder(), dst = NewFolder();
             byte[] plain;
@@ -156,7 +156,7 @@ namespace WeldaVia.Tests
             SaveForm form = Dialog("radioTgtOpened", "radioDstSpecFolder", "textDst=" + dst, "radioFileNoModify");
             Call(form, "onCancelProgress", null, EventArgs.Empty);
             Assert.Empty(Save(form));
-            Assert.Single(Directory.GetFiles(dst));
+            Assert.Empty(Directory.GetFiles(dst));
         }
 
         [Fact]
