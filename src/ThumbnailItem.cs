@@ -492,7 +492,8 @@ namespace WeldaVia
 	{
             bool ret = false;
             // フランス語、ドイツ語
-            if (System.Threading.Thread.CurrentThread.CurrentUICulture.Equals(new CultureInfo("fr")) || System.Threading.Thread.CurrentThread.CurrentUICulture.Equals(new CultureInfo("de"))) 
+            // Any regional culture of these languages counts, such as fr-FR or de-DE.
+            if (System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "fr" || System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "de") 
             {
                 ret = true;
             }
@@ -559,7 +560,9 @@ namespace WeldaVia
 		using( Font font = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, 9, FontStyle.Bold ) )
 		using( Font sfont = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, fontsize, style ) )
 		{
-		    this.Font = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, 8, FontStyle.Regular );
+		    // A font equal to the current one is not taken by the control and is freed here.
+		    Font tileFont = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, 8, FontStyle.Regular );
+		    if( this.Font.Equals( tileFont ) ) tileFont.Dispose(); else this.Font = tileFont;
 		    pe.Graphics.DrawString( Strings.LocalizeString.String_OriginalImageVerifyResult+":", font, Brushes.Black, new Point( 145, 10 ), sf );
 		    pe.Graphics.DrawString( Strings.LocalizeString.String_ImageEncStatus+":", font, Brushes.Black, new Point( this.Width / 2 + 70 + 19, 10 ), sf );
 
@@ -592,6 +595,7 @@ namespace WeldaVia
 			{
 			    bmp.MakeTransparent( color );
 			    pe.Graphics.DrawImage( bmp, new Point( x, y ) );
+			    bmp.Dispose();
 			}
 
 			y += 24;
@@ -622,6 +626,7 @@ namespace WeldaVia
 			{
 			    bmpResult.MakeTransparent( color );
 			    pe.Graphics.DrawImage( bmpResult, new Point( x, y ) );
+			    bmpResult.Dispose();
 			}
 
 			x = Width / 2 + 42 + 19;
@@ -650,6 +655,7 @@ namespace WeldaVia
 			{
 			    bmpEnc.MakeTransparent( color );
 			    pe.Graphics.DrawImage( bmpEnc, new Point( x, y ) );
+			    bmpEnc.Dispose();
 			}
 		    }
 		}
@@ -677,7 +683,8 @@ namespace WeldaVia
 		}
 	    }
 
-	    this.Font = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, 9.0f, FontStyle.Regular );
+	    Font tileFont = new Font( Strings.LocalizeString.String_Font_ThumbnailCampus, 9.0f, FontStyle.Regular );
+	    if( this.Font.Equals( tileFont ) ) tileFont.Dispose(); else this.Font = tileFont;
 	    if( pictureBox1.Image != null )
 	    {
 		Color color;
@@ -700,6 +707,7 @@ namespace WeldaVia
 		{
 		    bmpVery.MakeTransparent( color );
 		    pe.Graphics.DrawImage( bmpVery, IconVeryLocation() );
+		    bmpVery.Dispose();
 		}
 
 		Bitmap bmpResult = null;
@@ -723,6 +731,7 @@ namespace WeldaVia
 		{
 		    bmpResult.MakeTransparent( color );
 		    pe.Graphics.DrawImage( bmpResult, IconVeryResultLocation() );
+		    bmpResult.Dispose();
 		}
 
 		Bitmap bmpEnc = null;
@@ -743,6 +752,7 @@ namespace WeldaVia
 		{
 		    bmpEnc.MakeTransparent( color );
 		    pe.Graphics.DrawImage( bmpEnc, IconEncLocation() );
+		    bmpEnc.Dispose();
 		}
 	    }
 	}
@@ -816,7 +826,10 @@ namespace WeldaVia
 		    // Labelの場合は文字位置がずれないように、AutoSize = trueで文字揃って描画
 		    SizeF font_size = g.MeasureString( ctrl.Text, ctrl.Font );
 		    Point pos = CalcTextTopLeft( ((Label)ctrl).TextAlign, ctrl.ClientRectangle, new Size( (int)font_size.Width, (int)font_size.Height ) );
-		    g.DrawString( ctrl.Text, ctrl.Font, new SolidBrush( ctrl.ForeColor ), pos );
+		    using( SolidBrush fore = new SolidBrush( ctrl.ForeColor ) )
+		    {
+		        g.DrawString( ctrl.Text, ctrl.Font, fore, pos );
+		    }
 		}
 		else
 		{

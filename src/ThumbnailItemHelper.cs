@@ -46,16 +46,12 @@ namespace WeldaVia
                 && ((PictureBox)ctrl).Image != null)
             {
                 PictureBox pb = ((PictureBox)ctrl);
-                int imgAspectLarger, ctrlAspectLarger;
                 float resizeRate;
                 int resizedWidth, resizedHeight;
-                    // Image size
-                imgAspectLarger = Math.Max(pb.Image.Size.Height, pb.Image.Size.Width);
-                ctrlAspectLarger = Math.Max(pb.Height, pb.Width);
-                // Scales by the longer side of each. For example, a 400x300 image in a 100x80 box
-                // gives a rate of 0.25 and is drawn at 100x75, offset (0, 2) from the box's
-                // Location.
-                resizeRate = (float)ctrlAspectLarger/imgAspectLarger;
+                // Scales by the smaller of the two axis ratios, as Zoom does. For example, a
+                // 400x300 image in a 100x60 box gives a rate of 0.2 and is drawn at 80x60, offset
+                // (10, 0) from the box's Location.
+                resizeRate = Math.Min((float)pb.Width / pb.Image.Size.Width, (float)pb.Height / pb.Image.Size.Height);
                     // Resized Image size
                 resizedWidth = (int)(pb.Image.Size.Width * resizeRate);
                 resizedHeight = (int)(pb.Image.Size.Height * resizeRate);

@@ -43,6 +43,7 @@ namespace WeldaVia
             if (disposing && this.components != null) {
                 this.components.Dispose();
             }
+            Application.Idle -= new EventHandler(Retrieve);
             base.Dispose(disposing);
         }
 
@@ -238,8 +239,7 @@ namespace WeldaVia
             this.SetStyle(ControlStyles.Selectable | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             this.thmCtrlList = new List<IThumbnailItem>();
             this.ResizeScrollBar();
-            // Idle is a static application event, so this handler fires for as long as the
-            // application runs.
+            // Idle is a static application event, so Dispose takes this handler off again.
             Application.Idle += new EventHandler(Retrieve);
             this.MouseWheel += new MouseEventHandler(mouseWheel);
         }
@@ -269,6 +269,7 @@ namespace WeldaVia
             // so that partly scrolled edge tiles can be shown. For example, a 516x264 view with
             // 170x200 tiles gives (3+1)*(1+2) = 12 tiles, then capped at the item count.
             int count = (this.Width / sample.Size.Width + 1) * (this.Height / sample.Size.Height + 2);
+            sample.Dispose();
             if(count > this.itemCount){
                 count = this.itemCount;
             }
@@ -412,10 +413,10 @@ namespace WeldaVia
                         item.Image = null;
                     }
                     bool hasToolTip = this.RetrieveItem(this, args);
-                    // The tool tip is only replaced when the host returns true; otherwise the tile
-                    // keeps whatever tip it had before.
+                    // The tool tip is set when the host returns true; otherwise the tile's tip is
+                    // removed, so a reused tile never shows the tip of its previous item.
+                    this.toolTip1.SetToolTip(item.ToolTipArea, hasToolTip ? args.toolTip : null);
                     if(hasToolTip){
-                        this.toolTip1.SetToolTip(item.ToolTipArea, args.toolTip);
                         this.toolTip1.Active = true;
                     }
                     SetThumbnailDispInfo(item);
@@ -451,7 +452,7 @@ namespace WeldaVia
 
         /// <summary>
         /// Reads the size from thmCtrlList[0], so it requires a non-empty pool. CreateThmCtrlList
-        /// provides one whenever itemCount &gt; 0.
+        /// provides one whenever itemCount &gt; 0, and is called first while the pool is empty.
         /// </summary>
         public void RenewRetrieveItem(){
             if(this.itemCount == 0){
@@ -459,6 +460,12 @@ namespace WeldaVia
             }
             if(this.createItem == null){
                 MessageBox.Show("ASSART!! ThumbnailViewにサムネイル生成delegateのcreateItemがセットされていません");
+                return;
+            }
+            // ItemCount set before createItem leaves the pool empty; it is built here, and
+            // CreateThmCtrlList comes back to lay it out.
+            if(this.thmCtrlList.Count == 0){
+                this.CreateThmCtrlList();
                 return;
             }
             this.SuspendLayout();
@@ -652,21 +659,22 @@ namespace WeldaVia
                     endIndex = this.focusItemIndex;
                     startIndex = this.selectOriginIndex;
                 }
-                // The host receives the range before it is clamped to the pool.
+                // The host receives the range before it is clamped to the items on the tiles.
                 if(this.ItemMultiSelect != null){
                     ThumbnailItemMultiSelectArgs multiArgs = new ThumbnailItemMultiSelectArgs(startIndex, endIndex);
                     this.ItemMultiSelect(this, multiArgs);
                 }
-                if(startIndex < 0){
-                    startIndex = 0;
+                if(startIndex < this.firstItemIndex){
+                    startIndex = this.firstItemIndex;
                 }
-                if(endIndex >= this.thmCtrlList.Count){
-                    endIndex = this.thmCtrlList.Count - 1;
+                if(endIndex >= this.firstItemIndex + this.thmCtrlList.Count){
+                    endIndex = this.firstItemIndex + this.thmCtrlList.Count - 1;
                 }
+                // i is an item index; its tile is i - firstItemIndex.
                 for(int i = startIndex; i <= endIndex; i++){
-                    this.thmCtrlList[i].Selected = true;
+                    this.thmCtrlList[i - this.firstItemIndex].Selected = true;
                     e.Index = i;
-                    e.Item = this.thmCtrlList[i];
+                    e.Item = this.thmCtrlList[i - this.firstItemIndex];
                     if(this.ItemUpdate != null){
                         this.ItemUpdate(this, e);
                     }
@@ -752,6 +760,7 @@ namespace WeldaVia
 
         protected override void OnKeyDown(KeyEventArgs e){
             Console.WriteLine("KeyDown Event{0} !!", e);
+            base.OnKeyDown(e);
         }
 
         private void mouseWheel(object sender, MouseEventArgs e){
@@ -880,9 +889,12 @@ namespace WeldaVia
                         SelectClearControl();
                     }
                     if(this.thmCtrlList.Count > 0){
-                        // The old focus is looked up as a tile, so it is expected to be among the
-                        // visible tiles.
-                        this.thmCtrlList[this.focusItemIndex - this.firstItemIndex].ItemFocused = false;
+                        // The old focus is looked up as a tile; scrolled off the tiles, it has none
+                        // to clear.
+                        int oldOffset = this.focusItemIndex - this.firstItemIndex;
+                        if(oldOffset >= 0 && oldOffset < this.thmCtrlList.Count){
+                            this.thmCtrlList[oldOffset].ItemFocused = false;
+                        }
                         this.focusItemIndex = offset + this.firstItemIndex;
                         this.thmCtrlList[offset].ItemFocused = true;
                         if(updateType == ThumbnailItemUpdateArgs.UpdateType.SpaceKey){

@@ -90,6 +90,28 @@ namespace WeldaVia.Tests
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference DisposedView(List<string> seen)
+        {
+            CustomControl.ThumbnailView view = new CustomControl.ThumbnailView();
+            view.createItem = () => new ThumbnailItem();
+            view.HandleCreated += delegate { seen.Add("handle"); };
+            view.CreateControl();
+            seen.Add(view.ItemCount + " items");
+            view.Dispose();
+            return new WeakReference(view);
+        }
+
+        [Fact]
+        public void ThumbnailViewStartsWithNoItemsAndIsLetGoWhenDisposed()
+        {
+            List<string> seen = new List<string>();
+            WeakReference view = DisposedView(seen);
+            Assert.Equal(new[] { "handle", "0 items" }, seen);
+            for (int i = 0; i < 3; i++) { GC.Collect(); GC.WaitForPendingFinalizers(); Application.DoEvents(); }
+            Assert.False(view.IsAlive);
+        }
+
         [Fact]
         public void ClicksAndKeysKeepTheSelectionInStepAndDeleteRemoves()
         {

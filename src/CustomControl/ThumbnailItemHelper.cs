@@ -50,25 +50,16 @@ namespace CustomControl
             {
                 // Zoom表示対応
                 PictureBox pictureBox = (PictureBox)ctrl;
-                // The scale uses the longer side of each, so it matches Zoom only when both are
-                // oriented alike. Example: image 400x200 in a 100x100 box gives ratio 0.25, size
-                // 100x50, y offset 25.
-                int orgMax, dispMax;
+                // The scale is the smaller of the two axis ratios, as Zoom uses. Example: image
+                // 400x200 in a 100x100 box gives ratio 0.25, size 100x50, y offset 25.
                 float fRatio;
                 Rectangle ret;
 
                 int nImageWidth;
                 int nImageHeight;
-                //画像イメージオブジェクトの長辺を原寸長辺候補を纏めます
-                orgMax = Math.Max(pictureBox.Image.Size.Height,
-                                    pictureBox.Image.Size.Width);
-
-                //矩形領域の長辺を画像イメージ候補の長辺候補を纏めます
-                dispMax = Math.Max(pictureBox.Height,
-                                    pictureBox.Width);
-
                 //原寸の比率を求めます
-                fRatio = ((float)dispMax / (float)orgMax);
+                fRatio = Math.Min((float)pictureBox.Width / pictureBox.Image.Size.Width,
+                                    (float)pictureBox.Height / pictureBox.Image.Size.Height);
 
                 //縮小した場合の画像イメージサイズを求めます
                 nImageWidth = (int)(pictureBox.Image.Size.Width * fRatio);

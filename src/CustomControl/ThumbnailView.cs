@@ -126,6 +126,8 @@ namespace CustomControl
             set
             {
                 horizontally = value;
+                // The row and advance lengths swap with the orientation.
+                ResetCtrlList();
                 ResizeScrollBar();
             }
         }
@@ -266,6 +268,10 @@ namespace CustomControl
         {
             if (index < 0 || index >= thmCtrlList.Count)
                 return;
+            // The item is matched by its slot among the items on screen, so it is brought on
+            // screen first.
+            if (index < firstItemIndex || index >= endItemIndex)
+                Seek(index);
 
             ThumbnailItemUpdateArgs args;
             args = new ThumbnailItemUpdateArgs(0, ThumbnailItemUpdateArgs.UpdateType.Select, thmCtrlList[index]);
@@ -442,8 +448,9 @@ namespace CustomControl
                 indexs.Add(-1);
                 items.Add(value);
 
-                // Returns the count before the increment, which is the slot index just filled.
-                return this.count++;
+                // Returns the slot index just filled. The virtual count is not changed: slots
+                // are not items.
+                return items.Count - 1;
             }
 
             /// <summary>
@@ -483,6 +490,7 @@ namespace CustomControl
                     components.Dispose();
                 }
             }
+            Application.Idle -= new EventHandler(Retrieve);
             base.Dispose(disposing);
         }
 
@@ -554,7 +562,7 @@ namespace CustomControl
                 ControlStyles.OptimizedDoubleBuffer, true);
             ResizeScrollBar();
             // Pending host retrievals are handled whenever the message loop goes idle, in addition
-            // to timer1 ticks.
+            // to timer1 ticks, until Dispose takes the handler off again.
             Application.Idle += new EventHandler(Retrieve);
             this.MouseWheel += new MouseEventHandler(this.mouseWheel);
         }
@@ -564,6 +572,7 @@ namespace CustomControl
         /// </summary>
         protected override void OnHandleCreated(EventArgs e)
         {
+            base.OnHandleCreated(e);
             // A nonzero count without a factory means the pool cannot be built.
             if (createItem == null && thmCtrlList.Count != 0)
             {
@@ -609,14 +618,18 @@ namespace CustomControl
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
+            Graphics g = null;
             try
             {
-                Graphics g = Graphics.FromImage(offScreen);
+                g = Graphics.FromImage(offScreen);
                 // Items are drawn only when no retrieval is pending; while the host is still
                 // filling items, the previous bitmap content is shown.
                 if (retrieveItemList == null || retrieveItemList.Count == 0)
                 {
-                    g.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+                    using (SolidBrush back = new SolidBrush(BackColor))
+                    {
+                        g.FillRectangle(back, ClientRectangle);
+                    }
 
                     // 全ての表示されているアイテムを描画
                     for (int i = firstItemIndex; i < endItemIndex; i++)
@@ -642,10 +655,13 @@ namespace CustomControl
 
                 // オフスクリーンをコントロールに描画
                 e.Graphics.DrawImage(offScreen, 1, 1);
-                g.Dispose();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (g != null) g.Dispose();
             }
         }
 
@@ -1113,7 +1129,8 @@ namespace CustomControl
                 // direction. Without Shift, index becomes the new anchor.
                 if ((ModifierKeys & Keys.Shift) == Keys.Shift && multiSelect)
                 {
-                    for (int i = System.Math.Min(selectThresholdItemIndex, index),
+                    // Before any anchor is set (-1), the range starts at the first item.
+                    for (int i = System.Math.Max(0, System.Math.Min(selectThresholdItemIndex, index)),
                         limit = System.Math.Max(selectThresholdItemIndex, index);
                         i <= limit; i++)
                     {
@@ -1198,6 +1215,7 @@ namespace CustomControl
         protected override void OnKeyDown(KeyEventArgs e)
         {
             Console.WriteLine("KeyDown Event{0} !!", e);
+            base.OnKeyDown(e);
         }
 
         /// <summary>
