@@ -174,7 +174,7 @@ namespace WeldaVia
         /// </summary>
         private ThmbnailData GetThumbnailDataFromPath(string inFullPath)
         {
-            ThmbnailData timb = null;
+            ThmbnailData thumbnail = null;
             int i;
             int cnt = m_thmbnailListALL.Count;
             lock (this)
@@ -183,12 +183,12 @@ namespace WeldaVia
                 {
                     if (string.Compare(inFullPath, m_thmbnailListALL[i].fullPath, true) == 0)
                     {
-                        timb = m_thmbnailListALL[i];
+                        thumbnail = m_thmbnailListALL[i];
                         break;
                     }
                 }
             }
-            return timb;
+            return thumbnail;
         }
 
         //inFilePathのファイルを処理できるか？
@@ -263,13 +263,13 @@ namespace WeldaVia
             bool bRet = true;
             lock (this)
             {
-                ThmbnailData timb = PrepareThumbData(index, inFilePath);
+                ThmbnailData thumbnail = PrepareThumbData(index, inFilePath);
                 // A negative index leaves the list unchanged, but true is still returned. A file
                 // that cannot be initialized is not inserted, and false is returned.
-                bRet = timb != null;
+                bRet = thumbnail != null;
                 if (index >= 0 && bRet)
                 {
-                    m_thmbnailListALL.Insert(index, timb);
+                    m_thmbnailListALL.Insert(index, thumbnail);
                 }
             }
             return bRet;
@@ -288,10 +288,10 @@ namespace WeldaVia
                 {
                     int index = m_thmbnailListALL.Count;
 
-                    ThmbnailData timb = PrepareThumbData(index, inFilePath);
+                    ThmbnailData thumbnail = PrepareThumbData(index, inFilePath);
 
                     // A file whose image cannot be initialized is not added.
-                    if (timb != null) m_thmbnailListALL.Add(timb);
+                    if (thumbnail != null) m_thmbnailListALL.Add(thumbnail);
                 }
             }
             return bRet;
@@ -352,15 +352,15 @@ namespace WeldaVia
             uint err = 0;
 
             IntPtr srcstm = IntPtr.Zero;
-            IntPtr ref1 = IntPtr.Zero;
+            IntPtr imageRef = IntPtr.Zero;
             err = LibraryCom.EdsCreateFileStream(
                         inFilePath
                         , EDSDKOriginal.EdsFileCreateDisposition.OpenExisting
                         , EDSDKOriginal.EdsAccess.Read, out srcstm);
             if (0 == err && IntPtr.Zero != srcstm)
             {
-                err = LibraryCom.EdsCreateImageRef(srcstm, out ref1);
-                if (0 == err && IntPtr.Zero != ref1)
+                err = LibraryCom.EdsCreateImageRef(srcstm, out imageRef);
+                if (0 == err && IntPtr.Zero != imageRef)
                 {
                     uint diskid = 0, offset = 0;
                     // The card ID is read from the file stream and the offset from the image
@@ -370,7 +370,7 @@ namespace WeldaVia
                     err = LibraryCom.GetXMCID(srcstm, out diskid);
                     if (0 == err)
                     {
-                        err = LibraryCom.GetEncDataOffset(ref1, out offset);
+                        err = LibraryCom.GetEncDataOffset(imageRef, out offset);
                         if (0 == err && 0 != offset && diskid == m_cardDevice.XMCID)
                         {
                             bRet = true;
@@ -383,8 +383,8 @@ namespace WeldaVia
             // checked against zero.
             if (IntPtr.Zero != srcstm) EDSDKOriginal.EdsRelease(srcstm);
             srcstm = IntPtr.Zero;
-            if (IntPtr.Zero != ref1) EDSDKOriginal.EdsRelease(ref1);
-            ref1 = IntPtr.Zero;
+            if (IntPtr.Zero != imageRef) EDSDKOriginal.EdsRelease(imageRef);
+            imageRef = IntPtr.Zero;
 
             return bRet;
         }
@@ -466,10 +466,10 @@ namespace WeldaVia
         }
 
         //追加した全サムネイルのリストを返す
-        public System.Collections.Generic.List<string> AllThumbnailArray()
+        public List<string> AllThumbnailArray()
         {
             int ii;
-            System.Collections.Generic.List<string> imgList = new System.Collections.Generic.List<string>();
+            List<string> imgList = new List<string>();
             lock (this)
             {
                 for (ii = 0; ii < m_thmbnailListALL.Count; ii++)
@@ -497,10 +497,10 @@ namespace WeldaVia
         }
 
         //一覧にあるサムネイルのリストを返す
-        public System.Collections.Generic.List<string> DispThumbnailArray()
+        public List<string> DispThumbnailArray()
         {
             int ii;
-            System.Collections.Generic.List<string> imgList = new List<string>();
+            List<string> imgList = new List<string>();
             lock (this)
             {
                 for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
@@ -541,10 +541,10 @@ namespace WeldaVia
         }
 
         //選択されているサムネイルのリストを返す
-        public System.Collections.Generic.List<string> SelectedThumbnailArray()
+        public List<string> SelectedThumbnailArray()
         {
             int ii;
-            System.Collections.Generic.List<string> imgList = new List<string>();
+            List<string> imgList = new List<string>();
             lock (this)
             {
                 for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
@@ -586,9 +586,7 @@ namespace WeldaVia
         //フォーカスのある画像を返す
         public Bitmap GetFocusedImage()
         {
-            Bitmap ret = null;
-
-            return ret;
+            return null;
         }
 
         //指定したファイル名のインデックスを返す
@@ -749,18 +747,18 @@ namespace WeldaVia
                 int index = m_thmbnailIdxListDISP[j];
                 if (index < 0) continue;
                 if (index >= m_thmbnailListALL.Count) continue;
-                ThmbnailData timb = m_thmbnailListALL[index];
+                ThmbnailData thumbnail = m_thmbnailListALL[index];
                 // index here is a position in the full list. The fresh entry is inserted in front
                 // of the old one, which moves the old one to index + 1 before it is removed and
                 // its image released. The new entry re-reads the file, so its verify and decrypt
                 // flags start out cleared. When the file cannot be read again, the old one stays.
-                if (0 == string.Compare(inFilePath, timb.fullPath, true))
+                if (0 == string.Compare(inFilePath, thumbnail.fullPath, true))
                 {
                     //見つけた！！
                     //新しいデータを作成し
                     if (!InsertFile(index, inFilePath)) break;
                     //古いデータを削除する
-                    timb.image.DisposeAll();
+                    thumbnail.image.DisposeAll();
                     m_thmbnailListALL.RemoveAt(index + 1);
                     break;
                 }
@@ -797,9 +795,7 @@ namespace WeldaVia
                     {
                         if (m_thmbnailListALL[i].needDelete)
                         {
-                            ThmbnailData timb = m_thmbnailListALL[i];
-                            EDSDKImage image = timb.image;
-                            image.DisposeAll();
+                            m_thmbnailListALL[i].image.DisposeAll();
                             m_thmbnailListALL.RemoveAt(i);
                         }
                         else
@@ -830,12 +826,12 @@ namespace WeldaVia
         {
             int j;
             int i = -1;
-            ThmbnailData timb;
+            ThmbnailData thumbnail;
 
             for (j = 0; j < m_thmbnailIdxListDISP.Count; j++)
             {
-                timb = m_thmbnailListALL[m_thmbnailIdxListDISP[j]];
-                if (0 == string.Compare(inFilePath, timb.fullPath, true))
+                thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[j]];
+                if (0 == string.Compare(inFilePath, thumbnail.fullPath, true))
                 {
                     i = j;
                     break;
@@ -887,23 +883,23 @@ namespace WeldaVia
                 // already verified is not verified again, and 0 is returned for it.
                 if (index < m_thmbnailIdxListDISP.Count)
                 {
-                    ThmbnailData timb = m_thmbnailListALL[m_thmbnailIdxListDISP[index]];
+                    ThmbnailData thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[index]];
 
                     // Not has verify result
-                    if (!timb.isVerified)
+                    if (!thumbnail.isVerified)
                     {
-                        IntPtr tSrcStream = (IntPtr)0;
+                        IntPtr tSrcStream = IntPtr.Zero;
                         bool bVerifyNext = true;
 
                         // An encrypted image is verified only after it has been decrypted. Until
                         // then isVerified stays false, so the same call can be repeated after
                         // decryption and will run then.
-                        if (timb.hasEncData)
+                        if (thumbnail.hasEncData)
                         {
                             // EncData 有る場合は、EncData を復号した後のデータを使用する
 
                             // Not has Decoded EncData
-                            if (!timb.isDecrypted )
+                            if (!thumbnail.isDecrypted )
                             {
                                 // 復号されていない場合は検証しない
                                 bVerifyNext = false;
@@ -914,13 +910,13 @@ namespace WeldaVia
                                 err = LibraryCom.EdsCreateMemoryStream(0, out tSrcStream);
                                 if (0 == err)
                                 {
-                                    IntPtr tImageStream = timb.image.CreateSrcStream();
+                                    IntPtr tImageStream = thumbnail.image.CreateSrcStream();
                                     // The whole file is decrypted into the memory stream with
                                     // kEdsSecObject_All, and that plain data is what gets
                                     // verified. The image's own source stream is released right
                                     // away because only tSrcStream is used from here on.
                                     err = m_cardDevice.Decription(tImageStream, EdsSecObject.kEdsSecObject_All, tSrcStream);
-                                    timb.image.ReleaseSrcStream(tImageStream);
+                                    thumbnail.image.ReleaseSrcStream(tImageStream);
                                     // Without the plain data there is nothing to verify, and the
                                     // decryption error is returned.
                                     bVerifyNext = (0 == err);
@@ -930,51 +926,51 @@ namespace WeldaVia
                         else
                         {
                             // EncData 無い場合は、Impで取得した画像データを使用する
-                            tSrcStream = timb.image.CreateSrcStream();
+                            tSrcStream = thumbnail.image.CreateSrcStream();
                         }
 
                         // VerifyImage Next
-                        if (bVerifyNext && tSrcStream != (IntPtr)0)
+                        if (bVerifyNext && tSrcStream != IntPtr.Zero)
                         {
                             // The result and details are written straight into the entry.
                             // isVerified is set only when the card call succeeds, so a failed call
                             // can be retried.
-                            err = m_cardDevice.VerifyImage(tSrcStream, out timb.verifyResult, out timb.verifyResultDesc);
+                            err = m_cardDevice.VerifyImage(tSrcStream, out thumbnail.verifyResult, out thumbnail.verifyResultDesc);
                             if (0 == err)
                             {
-                                timb.isVerified = true;
+                                thumbnail.isVerified = true;
 
                                 //同じとみなせるIDの結果をまとめる
                                 EdsSecObjectIDError[] result = new EdsSecObjectIDError[128];
                                 uint validNum = 0;
-                                for(int ii = 0;ii<timb.verifyResultDesc.resultCount;ii++)
+                                for(int ii = 0;ii<thumbnail.verifyResultDesc.resultCount;ii++)
                                 {
-                                    uint nextobjectid = timb.verifyResultDesc.result[ii].objectID;
-                                    int iii =0;
-                                    for(;iii<validNum;iii++)
+                                    uint nextobjectid = thumbnail.verifyResultDesc.result[ii].objectID;
+                                    int mergedIndex =0;
+                                    for(;mergedIndex<validNum;mergedIndex++)
                                     {
-                                        if (true == IsAsuumedSameObjectID((EdsSecObject)result[iii].objectID, (EdsSecObject)nextobjectid))
+                                        if (true == IsAsuumedSameObjectID((EdsSecObject)result[mergedIndex].objectID, (EdsSecObject)nextobjectid))
                                         {
                                             break;
                                         }
                                     }
-                                    if (iii == validNum)
+                                    if (mergedIndex == validNum)
                                     {
                                         //同じIDが存在しないのでいれる
-                                        result[validNum] = timb.verifyResultDesc.result[ii];
+                                        result[validNum] = thumbnail.verifyResultDesc.result[ii];
                                         validNum++;
                                     }
                                     //else 同じIDが存在しているので捨てる
                                 }
                                 // The collapsed list replaces the card's list in place, so
                                 // VerifyResultDesc only ever returns the merged entries.
-                                timb.verifyResultDesc.result = result;
-                                timb.verifyResultDesc.resultCount = validNum;
+                                thumbnail.verifyResultDesc.result = result;
+                                thumbnail.verifyResultDesc.resultCount = validNum;
                             }
                         }
 
                         // Release
-                        if (tSrcStream != (IntPtr)0)
+                        if (tSrcStream != IntPtr.Zero)
                         {
                             LibraryCom.EdsRelease(tSrcStream);
                         }
@@ -1021,12 +1017,12 @@ namespace WeldaVia
 
                 if (0 == err)
                 {
-                    ThmbnailData timb = GetThumbnailDataFromPath(inFullPath);
-                    if (null != timb)
+                    ThmbnailData thumbnail = GetThumbnailDataFromPath(inFullPath);
+                    if (null != thumbnail)
                     {
                         // 有効矩形
                         LibraryCom.EdsSecThumbnailValidRect validRect = new LibraryCom.EdsSecThumbnailValidRect();
-                        err = timb.image.GetThumbnailValidRect(ref validRect);
+                        err = thumbnail.image.GetThumbnailValidRect(ref validRect);
                         // This is the fallback area used when the valid rectangle cannot be read.
                         Rectangle rect = new Rectangle(0, 7, 160, 106);
                         if (0 == err)
@@ -1034,25 +1030,25 @@ namespace WeldaVia
                             // The rectangle bounds are inclusive, so width = Right - Left + 1. For
                             // example, Left 0 and Right 159 give a width of 160.
                             rect = new Rectangle(
-                                (int)validRect.Left
-                                , (int)validRect.Top
-                                , (int)(validRect.Right - validRect.Left + 1)
-                                , (int)(validRect.Bottom - validRect.Top + 1));
+                                validRect.Left
+                                , validRect.Top
+                                , validRect.Right - validRect.Left + 1
+                                , validRect.Bottom - validRect.Top + 1);
                         }
 
                         // イメージ生成
-                        image = timb.image.ImageFromStreamWithEffectiveRect(dststm
+                        image = thumbnail.image.ImageFromStreamWithEffectiveRect(dststm
                                                             , EDSDKOriginal.EdsImageSource.FullView
                                                             , rect);
                         // The bitmap is replaced only when one was built. The entry is marked
                         // decrypted once the card decryption has succeeded.
                         if (null != image)
                         {
-                            timb.image.Bitmap = image;
+                            thumbnail.image.Bitmap = image;
                         }
 
-                        timb.decrypting = false;
-                        timb.isDecrypted = true;
+                        thumbnail.decrypting = false;
+                        thumbnail.isDecrypted = true;
                     }
                 }
 
@@ -1155,42 +1151,42 @@ namespace WeldaVia
         //サムネイルリストソート（クイックソート）
         private void SortThumbnailList(List <int> list, int first, int last)
         {
-            int check1, check2;
-            int tmp1;
+            int left, right;
+            int pivot;
 
-            check1 = first;
-            check2 = last;
-            tmp1 = list[(first + last) / 2];
+            left = first;
+            right = last;
+            pivot = list[(first + last) / 2];
             do
             {
                 while (string.Compare(
-                            Path.GetFileName(m_thmbnailListALL[tmp1].fullPath)
-                            , Path.GetFileName(m_thmbnailListALL[list[check1]].fullPath), true) > 0)
+                            Path.GetFileName(m_thmbnailListALL[pivot].fullPath)
+                            , Path.GetFileName(m_thmbnailListALL[list[left]].fullPath), true) > 0)
                 {
-                    check1++;
+                    left++;
                 }
                 while (string.Compare(
-                        Path.GetFileName(m_thmbnailListALL[list[check2]].fullPath)
-                        ,Path.GetFileName(m_thmbnailListALL[tmp1].fullPath), true) > 0)
+                        Path.GetFileName(m_thmbnailListALL[list[right]].fullPath)
+                        ,Path.GetFileName(m_thmbnailListALL[pivot].fullPath), true) > 0)
                 {
-                    check2--;
+                    right--;
                 }
                 // When the two scans meet, the range is split. Each side is recursed on only if it
                 // still holds two or more entries.
-                if (check1 >= check2) break;
-                int tmp2 = list[check1];
-                list[check1] = list[check2];
-                list[check2] = tmp2;
-                check1++;
-                check2--;
+                if (left >= right) break;
+                int swap = list[left];
+                list[left] = list[right];
+                list[right] = swap;
+                left++;
+                right--;
             } while (true);
-            if (first < (check1 - 1))
+            if (first < (left - 1))
             {
-                SortThumbnailList(list, first, check1 - 1);
+                SortThumbnailList(list, first, left - 1);
             }
-            if ((check2 + 1) < last)
+            if ((right + 1) < last)
             {
-                SortThumbnailList(list, check2 + 1, last);
+                SortThumbnailList(list, right + 1, last);
             }
         }
 
@@ -1198,7 +1194,7 @@ namespace WeldaVia
         public void CreateDispThumbList()
         {
             int i;
-            ThmbnailData timb;
+            ThmbnailData thumbnail;
             int dispItemcount;
             lock (this)
             {
@@ -1211,7 +1207,7 @@ namespace WeldaVia
 
                 for (i = 0; i < m_thmbnailListALL.Count; i++)
                 {
-                    timb = m_thmbnailListALL[i];
+                    thumbnail = m_thmbnailListALL[i];
                     switch(m_EnumImgViewMode)
                     {
                         case EnumImgViewMode.kEnumImgViewMode_All:
@@ -1222,9 +1218,9 @@ namespace WeldaVia
                             // Among entries that have verify data and are verified, exactly one of
                             // OK, NG and Outside applies. A result of 0 counts as OK, 0xB006
                             // counts as NG, and every other value counts as Outside.
-                            if (   timb.hasVerifyData
-                                && timb.isVerified
-                                && timb.verifyResult == 0
+                            if (   thumbnail.hasVerifyData
+                                && thumbnail.isVerified
+                                && thumbnail.verifyResult == 0
                             )
                             {
                                 m_thmbnailIdxListDISP.Add(i);
@@ -1232,19 +1228,19 @@ namespace WeldaVia
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyVerifyNG:
-                            if (timb.hasVerifyData
-                                && timb.isVerified
-                                && timb.verifyResult == 0xB006)
+                            if (thumbnail.hasVerifyData
+                                && thumbnail.isVerified
+                                && thumbnail.verifyResult == 0xB006)
                             {
                                 m_thmbnailIdxListDISP.Add(i);
                                 m_thmbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyVerifyOutside:
-                            if (timb.hasVerifyData
-                                && timb.isVerified
-                                && timb.verifyResult != 0
-                                && timb.verifyResult != 0xB006
+                            if (thumbnail.hasVerifyData
+                                && thumbnail.isVerified
+                                && thumbnail.verifyResult != 0
+                                && thumbnail.verifyResult != 0xB006
                             )
                             {
                                 m_thmbnailIdxListDISP.Add(i);
@@ -1252,15 +1248,15 @@ namespace WeldaVia
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyNoVerify:
-                            if (timb.hasVerifyData
-                                && !timb.isVerified)
+                            if (thumbnail.hasVerifyData
+                                && !thumbnail.isVerified)
                             {
                                 m_thmbnailIdxListDISP.Add(i);
                                 m_thmbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyEncrypto:
-                            if (timb.hasEncData)
+                            if (thumbnail.hasEncData)
                             {
                                 m_thmbnailIdxListDISP.Add(i);
                                 m_thmbnailIdxListDISPNoSort.Add(i);
@@ -1269,7 +1265,7 @@ namespace WeldaVia
                         case EnumImgViewMode.kEnumImgViewMode_OnlyDecryptoOK:
                             // This filter also requires a valid card connection. With no card
                             // connected, this mode shows an empty list.
-                            if (IsSameXMCID(timb.hasEncData, timb.image.XMCID))
+                            if (IsSameXMCID(thumbnail.hasEncData, thumbnail.image.XMCID))
                             {
                                 m_thmbnailIdxListDISP.Add(i);
                                 m_thmbnailIdxListDISPNoSort.Add(i);
@@ -1328,17 +1324,17 @@ namespace WeldaVia
             // is used by every current-entry accessor below.
             get
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    return timb.image;
+                    return thumbnail.image;
                 }
                 else
                 {
@@ -1354,7 +1350,7 @@ namespace WeldaVia
             {
                 Bitmap bmp = null;
                 int i;
-                ThmbnailData timb;
+                ThmbnailData thumbnail;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
@@ -1363,8 +1359,8 @@ namespace WeldaVia
                         if (m_thmbnailListALL.Count > i)
                         {
                             //タイミングによってここが入らないことがある。
-                            timb = m_thmbnailListALL[i];
-                            bmp = timb.image.Bitmap;
+                            thumbnail = m_thmbnailListALL[i];
+                            bmp = thumbnail.image.Bitmap;
                             if (null == bmp)
                             {
                                 // The placeholder is returned when the image has no bitmap. Null
@@ -1397,17 +1393,17 @@ namespace WeldaVia
         {
             get
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    return timb.fullPath;
+                    return thumbnail.fullPath;
                 }
                 else
                 {
@@ -1422,33 +1418,33 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.isFocused;
+                    bRet = thumbnail.isFocused;
                 }
                 return bRet;
             }
             set
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    timb.isFocused = value;
+                    thumbnail.isFocused = value;
                 }
             }
         }
@@ -1460,33 +1456,33 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.isSelected;
+                    bRet = thumbnail.isSelected;
                 }
                 return bRet;
             }
             set
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    timb.isSelected = value;
+                    thumbnail.isSelected = value;
                 }
             }
         }
@@ -1497,33 +1493,33 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.isChecked;
+                    bRet = thumbnail.isChecked;
                 }
                 return bRet;
             }
             set
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    timb.isChecked = value;
+                    thumbnail.isChecked = value;
                 }
             }
         }
@@ -1536,17 +1532,17 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.hasVerifyData;
+                    bRet = thumbnail.hasVerifyData;
                 }
                 return bRet;
             }
@@ -1558,17 +1554,17 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.hasEncData;
+                    bRet = thumbnail.hasEncData;
                 }
                 return bRet;
             }
@@ -1580,17 +1576,17 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.isDecrypted;
+                    bRet = thumbnail.isDecrypted;
                 }
                 return bRet;
             }
@@ -1602,33 +1598,33 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.decrypting;
+                    bRet = thumbnail.decrypting;
                 }
                 return bRet;
             }
             set
             {
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    timb.decrypting = value;
+                    thumbnail.decrypting = value;
                 }
             }
         }
@@ -1639,17 +1635,17 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    bRet = timb.isVerified;
+                    bRet = thumbnail.isVerified;
                 }
                 return bRet;
             }
@@ -1661,17 +1657,17 @@ namespace WeldaVia
             get
             {
                 uint dwRet = 0;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    dwRet = timb.verifyResult;
+                    dwRet = thumbnail.verifyResult;
                 }
                 return dwRet;
             }
@@ -1682,17 +1678,17 @@ namespace WeldaVia
             get
             {
                 EdsSecVerifyResultDesc dwRet = m_tmpDesc;
-                ThmbnailData timb = null;
+                ThmbnailData thumbnail = null;
                 lock (this)
                 {
                     if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
                     {
-                        timb = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
                     }
                 }
-                if (null != timb)
+                if (null != thumbnail)
                 {
-                    dwRet = timb.verifyResultDesc;
+                    dwRet = thumbnail.verifyResultDesc;
                 }
                 return dwRet;
             }
@@ -1713,18 +1709,18 @@ namespace WeldaVia
                 {
                     int i;
                     int cnt;
-                    ThmbnailData timb;
+                    ThmbnailData thumbnail;
                     lock (this)
                     {
                         cnt = m_thmbnailListALL.Count;
                         for (i = 0; i < cnt; i++)
                         {
-                            timb = m_thmbnailListALL[i];
-                            timb.decrypting = false;
-                            if (timb.isDecrypted)
+                            thumbnail = m_thmbnailListALL[i];
+                            thumbnail.decrypting = false;
+                            if (thumbnail.isDecrypted)
                             {
-                                timb.isDecrypted = false;
-                                timb.image.DisposeThumbnail();
+                                thumbnail.isDecrypted = false;
+                                thumbnail.image.DisposeThumbnail();
                             }
                         }
                     }
