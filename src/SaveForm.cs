@@ -1032,15 +1032,15 @@ namespace WeldaVia
 			SaveForm _form = System.Windows.Forms.Control.FromHandle(inContext) as SaveForm;
 			_form.HasSaveTargetIsInvalid = false;
 
-			MainController d3s = MainController.Instance;
+			MainController mainController = MainController.Instance;
 			List<string> _targetArray = new List<string>();
 			if(_form.radioTgtSelected.Checked)
 			{
-				_targetArray = d3s.SelectedThumbnailArray();
+				_targetArray = mainController.SelectedThumbnailArray();
 			}
 			else if(_form.radioTgtOpened.Checked)
 			{
-				_targetArray = d3s.AllThumbnailArray();
+				_targetArray = mainController.AllThumbnailArray();
 			}
 			else if(_form.radioTgtSpecFolder.Checked)
 			{
@@ -1062,7 +1062,7 @@ namespace WeldaVia
 
 			for (int index = 0; index < _targetArray.Count; index++)
 			{
-				if (d3s.CheckDecryptable(_targetArray[index]))
+				if (mainController.CheckDecryptable(_targetArray[index]))
 				{
 					// In same-folder mode, each source folder is checked here, because the save
 					// folder was not validated in the click handler.
@@ -1116,14 +1116,14 @@ namespace WeldaVia
 		{
 			string _orgFullPath = m_targetArray[index];
 
-			string _str1 = Path.GetDirectoryName(_orgFullPath);
-			string _str2 = Path.GetFileNameWithoutExtension(_orgFullPath);
-			string _str3 = Path.GetExtension(_orgFullPath);
+			string folder = Path.GetDirectoryName(_orgFullPath);
+			string baseName = Path.GetFileNameWithoutExtension(_orgFullPath);
+			string extension = Path.GetExtension(_orgFullPath);
 
 			switch(m_saveSetting.pathMethod)
 			{
 				case SaveForm.SavePathMethod.kSavePathMethod_SameFolder:
-					m_savePath = _str1;
+					m_savePath = folder;
 					break;
 				case SaveForm.SavePathMethod.kSavePathMethod_SpecificFolder:
 				default:
@@ -1135,18 +1135,18 @@ namespace WeldaVia
 			switch(m_saveSetting.filenameMethod)
 			{
 				case SaveForm.FileNameChangeMethod.kFNameChangeMethod_No:
-					fileName = _str2 + _str3;
+					fileName = baseName + extension;
 					break;
 				case SaveForm.FileNameChangeMethod.kFNameChangeMethod_AddStrings:
 				default:
 					switch(m_saveSetting.direction)
 					{
 						case SaveForm.AddDirection.kAddDirection_Forward:
-							fileName = m_saveSetting.addString + _str2 + _str3;
+							fileName = m_saveSetting.addString + baseName + extension;
 							break;
 						case SaveForm.AddDirection.kAddDirection_Backward:
 						default:
-							fileName = _str2 + m_saveSetting.addString + _str3;
+							fileName = baseName + m_saveSetting.addString + extension;
 							break;
 					}
 					break;
@@ -1163,12 +1163,12 @@ namespace WeldaVia
 				string nameStr = Path.GetFileNameWithoutExtension(outFullPath);
 				string extStr = Path.GetExtension(outFullPath);
 
-				string _str = dirStr + Path.DirectorySeparatorChar + nameStr;
+				string basePath = dirStr + Path.DirectorySeparatorChar + nameStr;
 				int nCnt = 1;
 				while(true)
 				{
 					string strExt = string.Format("({0})", nCnt);
-					outFullPath = _str + strExt + extStr;
+					outFullPath = basePath + strExt + extStr;
 					if(false == File.Exists(outFullPath))
 					{
 						break;
@@ -1189,9 +1189,7 @@ namespace WeldaVia
 		/// <returns></returns>
 		public uint Decrypto(IntPtr srcStream, IntPtr dstStream)
 		{
-			uint err = 0;
-			err = m_cardDevice.Decription(srcStream, EDSDK.EdsSecObject.kEdsSecObject_All, dstStream);
-			return (err);
+			return m_cardDevice.Decription(srcStream, EDSDK.EdsSecObject.kEdsSecObject_All, dstStream);
 		}
 
 		private bool IsProcessCanceled()
