@@ -69,8 +69,8 @@ namespace WeldaVia
 				// Verification is listed for all three usable states, and decryption only for an
 				// OSK card that has an XMC ID assigned. An Invalid card leaves the list empty.
 				if ( m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerify
-					|| m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_NoActivatedOSCard
-					|| m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_CanVerifyAndDecrypto )
+					|| m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_NoActivatedOSCard
+					|| m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerifyAndDecrypto )
 				{
 					// 検認機能
 					String funcString = LocalizeString.String_VerificationFunc;
@@ -78,7 +78,7 @@ namespace WeldaVia
 					listAppletFunction.Items.Add( funcdata );
 
 					// 検認/復号対応カードであれば復号機能を表示
-					if ( m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_CanVerifyAndDecrypto )
+					if ( m_cardDevice.CardStatus == EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerifyAndDecrypto )
 					{
 						// 復号機能
 						funcString = LocalizeString.String_DecryptoFunc;

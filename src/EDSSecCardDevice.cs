@@ -17,8 +17,8 @@ namespace WeldaVia
 		{
 			kEnumCardStatus_Invalid = 0,					// 無効なカード
 			kEnumCardStatus_CanVerify,						// 検認のみ可能（ファームアプレット）
-			kEnumImgViewMode_CanVerifyAndDecrypto,			// 検認と復号が可能な状態（業務アプレット）
-			kEnumImgViewMode_NoActivatedOSCard,				// アクティベートされていない操作認証カード
+			kEnumCardStatus_CanVerifyAndDecrypto,			// 検認と復号が可能な状態（業務アプレット）
+			kEnumCardStatus_NoActivatedOSCard,				// アクティベートされていない操作認証カード
 		}
 		///////////////////////////////////////////////////////////////////
 		// イベント
@@ -201,7 +201,7 @@ namespace WeldaVia
 					ValidConnetion	= true;
 					return	m_connectAppletStatus;
 				}
-				EDSDK.EdsSecAppletType valiedApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_Unknown;
+				EDSDK.EdsSecAppletType validApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_Unknown;
 				// This is reset first so any early return below leaves the card reported as
 				// Invalid.
 				m_cardStatus = EnumCardStatus.kEnumCardStatus_Invalid;
@@ -249,7 +249,7 @@ namespace WeldaVia
 					// invalid.
 					if ( m_connectAppletStatus == 0 )
 					{
-						valiedApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet;
+						validApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet;
 					}
 					else
 					{
@@ -257,7 +257,7 @@ namespace WeldaVia
 						m_connectAppletStatus = EDSDK.EDSDK.EdsSecSelectApplet(m_deviceRef, EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification);
 						if ( m_connectAppletStatus == 0 )
 						{
-							valiedApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification;
+							validApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification;
 						}
 						else
 						{
@@ -275,7 +275,7 @@ namespace WeldaVia
 
 					// Each applet type authenticates with its own array, and the 8 passed is the
 					// length of those arrays.
-					switch ( valiedApplet )
+					switch ( validApplet )
 					{
 						case EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification:
 							m_connectAppletStatus = EDSDK.EDSDK.EdsSecAuthentication( m_deviceRef, idm_kTest8bytes, 8 );
@@ -292,20 +292,20 @@ namespace WeldaVia
 				{
 					// The connection counts as valid only after authentication succeeds.
 					ValidConnetion = true;
-					m_appletType				= valiedApplet;
+					m_appletType				= validApplet;
 
 					//XMCの選択
 					EDSDK.EdsSecXMCInfo xmcInfo;
 					// This is cleared first, so a DVKVerification card always reports XMCID 0.
 					m_XMCID = 0;
-					if ( valiedApplet == EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet )
+					if ( validApplet == EDSDK.EdsSecAppletType.kEdsSecAppletType_OSKApplet )
 					{
 						// 業務アプレット
 						EDSDK.EDSDK.EdsSecGetXMCInfo( m_deviceRef, 0, out xmcInfo );
 						m_XMCID		= xmcInfo.XMCID;
 					}
 					// カードの機能状態
-					switch ( valiedApplet )
+					switch ( validApplet )
 					{
 						case EDSDK.EdsSecAppletType.kEdsSecAppletType_DVKVerification:	// 検認のみ
 							m_cardStatus	= EnumCardStatus.kEnumCardStatus_CanVerify;
@@ -314,11 +314,11 @@ namespace WeldaVia
 							// XMC ID が割り当たっているか
 							if ( m_XMCID != 0 )
 							{
-								m_cardStatus	= EnumCardStatus.kEnumImgViewMode_CanVerifyAndDecrypto;
+								m_cardStatus	= EnumCardStatus.kEnumCardStatus_CanVerifyAndDecrypto;
 							}
 							else
 							{
-								m_cardStatus	= EnumCardStatus.kEnumImgViewMode_NoActivatedOSCard;
+								m_cardStatus	= EnumCardStatus.kEnumCardStatus_NoActivatedOSCard;
 							}
 							break;
 						default:

@@ -713,7 +713,7 @@ namespace WeldaVia
 				case EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerify:
 					MyErrorMessage.ShowAppErrorMessage(MyErrorMessage.ApplicationError.kAppError_NoDecryptoFuncCard);
 					return;
-				case EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_NoActivatedOSCard:
+				case EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_NoActivatedOSCard:
 					MyErrorMessage.ShowAppErrorMessage(MyErrorMessage.ApplicationError.kAppError_NoActivatedOSCard);
 					return;
 			}
@@ -824,7 +824,7 @@ namespace WeldaVia
 
 		private void menuSave_Click(object sender, EventArgs e)
 		{
-			if (m_cardDevice.CardStatus != EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_CanVerifyAndDecrypto)
+			if (m_cardDevice.CardStatus != EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerifyAndDecrypto)
 			{
 				MyErrorMessage.ShowAppErrorMessage(MyErrorMessage.ApplicationError.kAppError_NoDecryptoFuncCard);
 				return;

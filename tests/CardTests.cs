@@ -19,14 +19,14 @@ namespace WeldaVia.Tests
             string dir = NewFolder();
             Card(dir);
             Assert.Equal(0u, Device.CheckDeviceConnection());
-            Assert.Equal(EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_CanVerifyAndDecrypto, Device.CardStatus);
+            Assert.Equal(EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_CanVerifyAndDecrypto, Device.CardStatus);
             Assert.Equal(Xmcid, Device.XMCID);
             Assert.Equal(12345u, Device.CardSerial);
 
             Reset();
             Card(dir, "OSK", 0);
             Assert.Equal(0u, Device.CheckDeviceConnection());
-            Assert.Equal(EDSSecCardDevice.EnumCardStatus.kEnumImgViewMode_NoActivatedOSCard, Device.CardStatus);
+            Assert.Equal(EDSSecCardDevice.EnumCardStatus.kEnumCardStatus_NoActivatedOSCard, Device.CardStatus);
 
             Reset();
             Card(dir, "DVK");
