@@ -241,19 +241,19 @@ namespace WeldaVia
         /// </summary>
         public Boolean Initialize()
         {
-            EDSDKOriginal.EdsImageInfo lEdImgI = new EDSDKOriginal.EdsImageInfo();
-            lEdImgI.EffectiveRect.point.x = 0;
-            lEdImgI.EffectiveRect.point.y = 0;
-            lEdImgI.EffectiveRect.size.width = 0;
-            lEdImgI.EffectiveRect.size.height = 0;
+            EDSDKOriginal.EdsImageInfo imageInfo = new EDSDKOriginal.EdsImageInfo();
+            imageInfo.EffectiveRect.point.x = 0;
+            imageInfo.EffectiveRect.point.y = 0;
+            imageInfo.EffectiveRect.size.width = 0;
+            imageInfo.EffectiveRect.size.height = 0;
 
             bool ret = false;
             UInt32 lErr = 0;
             IntPtr lMemStream = IntPtr.Zero;
-            EDSDKOriginal.EdsRect lEdRectS;
-            EDSDKOriginal.EdsSize lEdSize;
-            lEdSize.width = 0;
-            lEdSize.height = 0;
+            EDSDKOriginal.EdsRect srcRect;
+            EDSDKOriginal.EdsSize dstSize;
+            dstSize.width = 0;
+            dstSize.height = 0;
 
             // A stream or image ref still open from an earlier call is reused instead of being
             // opened again.
@@ -262,7 +262,7 @@ namespace WeldaVia
             if (m_imageRef == IntPtr.Zero && lErr == 0)
                 lErr = LibraryCom.EdsCreateImageRef(m_srcStream, out m_imageRef);
 
-            EDSDKOriginal.EdsImageSource lEdImgS = EDSDKOriginal.EdsImageSource.Thumbnail;
+            EDSDKOriginal.EdsImageSource imageSource = EDSDKOriginal.EdsImageSource.Thumbnail;
 
             if (lErr == 0)
             {
@@ -295,12 +295,12 @@ namespace WeldaVia
                     m_bodyID = dID;
                 }
 
-                UInt32 dcm;
-                dwError = LibraryCom.GetProperty(m_imageRef, kPropID_ColorSpace, 0, out dcm);
+                UInt32 colorSpace;
+                dwError = LibraryCom.GetProperty(m_imageRef, kPropID_ColorSpace, 0, out colorSpace);
 
                 // Only the value 2 switches the profile to AdobeRGB. Every other value, or a
                 // failed read, keeps sRGB.
-                if (dcm == 2)
+                if (colorSpace == 2)
                 {
                     m_ColorSpace = ColorManagement.EnumColorSpace.kEnumColorSpace_AdobeRGB;
                 }
@@ -491,30 +491,30 @@ namespace WeldaVia
                     // No image info is read from the SDK when the thumbnail is encrypted. A fixed
                     // 160x120 frame with a 160x106 effective area is filled in instead, and the
                     // decode below is skipped.
-                    lEdImgI.ComponentDepth = 8;
-                    lEdImgI.EffectiveRect.point.x = 0;
-                    lEdImgI.EffectiveRect.point.y = 0;
-                    lEdImgI.EffectiveRect.size.width = 160;
-                    lEdImgI.EffectiveRect.size.height = 106;
+                    imageInfo.ComponentDepth = 8;
+                    imageInfo.EffectiveRect.point.x = 0;
+                    imageInfo.EffectiveRect.point.y = 0;
+                    imageInfo.EffectiveRect.size.width = 160;
+                    imageInfo.EffectiveRect.size.height = 106;
                     
-                    lEdImgI.Width = 160;
-                    lEdImgI.Height = 120;
+                    imageInfo.Width = 160;
+                    imageInfo.Height = 120;
 
                     if (m_orientation == RotateFlipType.Rotate90FlipNone || m_orientation == RotateFlipType.Rotate270FlipNone)
                     {
                         // invert width and height
-                        UInt32 tmp = lEdImgI.Width;
-                        lEdImgI.Width = lEdImgI.Height;
-                        lEdImgI.Height = tmp;
+                        UInt32 tmp = imageInfo.Width;
+                        imageInfo.Width = imageInfo.Height;
+                        imageInfo.Height = tmp;
 
-                        Int32 tmp2 = lEdImgI.EffectiveRect.size.width;
-                        lEdImgI.EffectiveRect.size.width = lEdImgI.EffectiveRect.size.height;
-                        lEdImgI.EffectiveRect.size.height = tmp2;
+                        Int32 tmp2 = imageInfo.EffectiveRect.size.width;
+                        imageInfo.EffectiveRect.size.width = imageInfo.EffectiveRect.size.height;
+                        imageInfo.EffectiveRect.size.height = tmp2;
                     }
                 }
                 else
                 {
-                    lErr = LibraryCom.EdsGetImageInfo(m_imageRef, EDSDKOriginal.EdsImageSource.Thumbnail, out lEdImgI);
+                    lErr = LibraryCom.EdsGetImageInfo(m_imageRef, EDSDKOriginal.EdsImageSource.Thumbnail, out imageInfo);
                 }
             }
 
@@ -530,38 +530,38 @@ namespace WeldaVia
 
                 if (lErr == 0)
                 {
-                    lEdRectS = lEdImgI.EffectiveRect;
-                    lEdSize = lEdImgI.EffectiveRect.size;
+                    srcRect = imageInfo.EffectiveRect;
+                    dstSize = imageInfo.EffectiveRect.size;
 
-                    lErr = LibraryCom.EdsGetImage(m_imageRef, lEdImgS, EDSDKOriginal.EdsTargetImageType.RGB, lEdRectS, lEdSize, lMemStream);
+                    lErr = LibraryCom.EdsGetImage(m_imageRef, imageSource, EDSDKOriginal.EdsTargetImageType.RGB, srcRect, dstSize, lMemStream);
 				}
 
                 Int32 startPosX = 0;
                 Int32 startPosY = 0;
-                Int32 endPosX = lEdSize.width;
-                Int32 endPosY = lEdSize.height;
+                Int32 endPosX = dstSize.width;
+                Int32 endPosY = dstSize.height;
 
                 // For models starting with "EOS", a 160x120 thumbnail (or 120x160 when portrait)
                 // keeps only 106 rows (or columns) starting at offset 7. This cuts off the bands
                 // above and below the picture.
                 if (m_modelName != null && m_modelName.Length >= 3 && String.Compare(m_modelName.Substring(0, 3), "EOS", true) == 0)
                 {
-                    if (lEdSize.width > lEdSize.height)
+                    if (dstSize.width > dstSize.height)
                     {
-                        if (lEdSize.width == 160 && lEdSize.height == 120)
+                        if (dstSize.width == 160 && dstSize.height == 120)
                         {
                             startPosY = 7;
                             endPosY = 106;
-                            lEdSize.height = 106;
+                            dstSize.height = 106;
                         }
                     }
                     else
                     {
-                        if (lEdSize.height == 160 && lEdSize.width == 120)
+                        if (dstSize.height == 160 && dstSize.width == 120)
                         {
                             startPosX = 7;
                             endPosX = 106;
-                            lEdSize.width = 106;
+                            dstSize.width = 106;
                         }
                     }
                 }
@@ -573,8 +573,8 @@ namespace WeldaVia
 
                     // Rows are padded to a multiple of 4 bytes, as Format24bppRgb expects. For
                     // example a width of 106 gives 318 bytes, rounded up to 320.
-                    int nRowThumbSize = (lEdSize.width * 3 + 3) / 4 * 4;
-                    int nTotalThumbSize = nRowThumbSize * lEdSize.height;
+                    int nRowThumbSize = (dstSize.width * 3 + 3) / 4 * 4;
+                    int nTotalThumbSize = nRowThumbSize * dstSize.height;
 
                     byte[] bits = new byte[nTotalThumbSize + 1024];
 
@@ -593,9 +593,9 @@ namespace WeldaVia
                             xIn = i;
 
                             // The source is packed RGB with no row padding, so the input index uses
-                            // the full source width even where lEdSize.width was reduced to 106
+                            // the full source width even where dstSize.width was reduced to 106
                             // above.
-                            int nIndexIn = (xIn + yIn * lEdImgI.EffectiveRect.size.width) * 3;
+                            int nIndexIn = (xIn + yIn * imageInfo.EffectiveRect.size.width) * 3;
                             int nIndexOut = (xOut + yOut * endPosX) * 3 + (nRowThumbSize - endPosX * 3) * yOut;
 
                             // Reverses each pixel from RGB to the BGR byte order that GDI+ 24bpp
@@ -611,7 +611,7 @@ namespace WeldaVia
                     }
 
                     // BITMAP
-                    m_bitmap = new Bitmap(lEdSize.width, lEdSize.height);
+                    m_bitmap = new Bitmap(dstSize.width, dstSize.height);
 
                     Rectangle rect = new Rectangle(0, 0, m_bitmap.Width, m_bitmap.Height);
 
@@ -635,8 +635,8 @@ namespace WeldaVia
                     }
                     
 
-                    m_width = lEdSize.width;
-                    m_height = lEdSize.height;
+                    m_width = dstSize.width;
+                    m_height = dstSize.height;
                 }
             }
 
@@ -704,12 +704,12 @@ namespace WeldaVia
         public Bitmap ViewImage(EDSDKOriginal.EdsImageSource inImageSource, bool bOrgSize, Int32 viewW, Int32 viewH)
         {
             UInt32 lErr = 0;
-            EDSDKOriginal.EdsImageInfo lEdImgI;
+            EDSDKOriginal.EdsImageInfo imageInfo;
             IntPtr lMemStream = IntPtr.Zero;
-            EDSDKOriginal.EdsRect lEdRectS;
-            EDSDKOriginal.EdsSize lEdSize;
-            lEdSize.width = 0;
-            lEdSize.height = 0;
+            EDSDKOriginal.EdsRect srcRect;
+            EDSDKOriginal.EdsSize dstSize;
+            dstSize.width = 0;
+            dstSize.height = 0;
             Bitmap bitmap = null;
 
             if (m_imageRef != IntPtr.Zero)
@@ -734,17 +734,17 @@ namespace WeldaVia
             if (lErr == 0)
             {
                 // change not to thumbnail
-                lErr = LibraryCom.EdsGetImageInfo(m_imageRef, inImageSource, out lEdImgI);
+                lErr = LibraryCom.EdsGetImageInfo(m_imageRef, inImageSource, out imageInfo);
 
                 if (lErr == 0)
                 {
-                    lEdImgI.EffectiveRect.point.x = 0;
-                    lEdImgI.EffectiveRect.point.y = 0;
-                    lEdImgI.EffectiveRect.size.width = (Int32)lEdImgI.Width;
-                    lEdImgI.EffectiveRect.size.height = (Int32)lEdImgI.Height;
+                    imageInfo.EffectiveRect.point.x = 0;
+                    imageInfo.EffectiveRect.point.y = 0;
+                    imageInfo.EffectiveRect.size.width = (Int32)imageInfo.Width;
+                    imageInfo.EffectiveRect.size.height = (Int32)imageInfo.Height;
 
-                    lEdRectS = lEdImgI.EffectiveRect;
-                    lEdSize = lEdImgI.EffectiveRect.size;
+                    srcRect = imageInfo.EffectiveRect;
+                    dstSize = imageInfo.EffectiveRect.size;
 
                     // view size conversion
                     if (!bOrgSize)
@@ -753,8 +753,8 @@ namespace WeldaVia
                         // The larger ratio is used, so the image fills one view dimension and fits
                         // inside the other. For example 6000x4000 into 600x600 gives ratios 10
                         // and 6.67, and the result is 600x400.
-                        Rate_X = (double)lEdSize.width / (double)viewW;
-                        Rate_Y = (double)lEdSize.height / (double)viewH;
+                        Rate_X = (double)dstSize.width / (double)viewW;
+                        Rate_Y = (double)dstSize.height / (double)viewH;
 
                         double Rate = Rate_X;
                         if (Rate_X >= Rate_Y)
@@ -762,36 +762,36 @@ namespace WeldaVia
                         else
                             Rate = Rate_Y;
 
-                        lEdSize.width = (Int32)(lEdSize.width / Rate);
-                        lEdSize.height = (Int32)(lEdSize.height / Rate);
+                        dstSize.width = (Int32)(dstSize.width / Rate);
+                        dstSize.height = (Int32)(dstSize.height / Rate);
                     }
 
-                    lErr = LibraryCom.EdsGetImage(m_imageRef, inImageSource, EDSDKOriginal.EdsTargetImageType.RGB, lEdRectS, lEdSize, lMemStream);
+                    lErr = LibraryCom.EdsGetImage(m_imageRef, inImageSource, EDSDKOriginal.EdsTargetImageType.RGB, srcRect, dstSize, lMemStream);
                 }
 
                 // if JPEG, thumbnail not possible, and change to qvga
                 if (lErr != 0)
                 {
-                    lErr = LibraryCom.EdsGetImageInfo(m_imageRef, EDSDKOriginal.EdsImageSource.Preview, out lEdImgI);
+                    lErr = LibraryCom.EdsGetImageInfo(m_imageRef, EDSDKOriginal.EdsImageSource.Preview, out imageInfo);
 
                     if (lErr == 0)
                     {
-                        lEdImgI.EffectiveRect.point.x = 0;
-                        lEdImgI.EffectiveRect.point.y = 0;
-                        lEdImgI.EffectiveRect.size.width = (Int32)lEdImgI.Width;
-                        lEdImgI.EffectiveRect.size.height = (Int32)lEdImgI.Height;
+                        imageInfo.EffectiveRect.point.x = 0;
+                        imageInfo.EffectiveRect.point.y = 0;
+                        imageInfo.EffectiveRect.size.width = (Int32)imageInfo.Width;
+                        imageInfo.EffectiveRect.size.height = (Int32)imageInfo.Height;
 
-                        lEdRectS = lEdImgI.EffectiveRect;
-                        lEdSize = lEdImgI.EffectiveRect.size;
+                        srcRect = imageInfo.EffectiveRect;
+                        dstSize = imageInfo.EffectiveRect.size;
 
-                        lErr = LibraryCom.EdsGetImage(m_imageRef, EDSDKOriginal.EdsImageSource.Preview, EDSDKOriginal.EdsTargetImageType.RGB, lEdRectS, lEdSize, lMemStream);
+                        lErr = LibraryCom.EdsGetImage(m_imageRef, EDSDKOriginal.EdsImageSource.Preview, EDSDKOriginal.EdsTargetImageType.RGB, srcRect, dstSize, lMemStream);
                     }
                 }
             }
 
             if (lErr == 0)
             {
-                if (lEdSize.width <= 0 || lEdSize.height <= 0)
+                if (dstSize.width <= 0 || dstSize.height <= 0)
                 {
                     return null;
                 }
@@ -799,8 +799,8 @@ namespace WeldaVia
                 IntPtr lAddr = IntPtr.Zero;
                 lErr = EDSDKOriginal.EdsGetPointer(lMemStream, out lAddr);
 
-                int nRowThumbSize = (lEdSize.width * 3 + 3) / 4 * 4;
-                int nTotalThumbSize = nRowThumbSize * lEdSize.height;
+                int nRowThumbSize = (dstSize.width * 3 + 3) / 4 * 4;
+                int nTotalThumbSize = nRowThumbSize * dstSize.height;
 
                 byte[] bits = new byte[nTotalThumbSize];
 
@@ -808,14 +808,14 @@ namespace WeldaVia
 
                 int yOut = 0;
 
-                for (yOut = 0; yOut < lEdSize.height; yOut++)
+                for (yOut = 0; yOut < dstSize.height; yOut++)
                 {
-                    for (i = 0; i < lEdSize.width; i++)
+                    for (i = 0; i < dstSize.width; i++)
                     {
-                        int nIndexIn = (i + yOut * lEdSize.width) * 3;
+                        int nIndexIn = (i + yOut * dstSize.width) * 3;
                         // Input and output indices differ only by the row padding added for each
                         // row.
-                        int nIndexOut = nIndexIn + (nRowThumbSize - lEdSize.width * 3) * yOut;
+                        int nIndexOut = nIndexIn + (nRowThumbSize - dstSize.width * 3) * yOut;
 
                         bits[nIndexOut + 0] = Marshal.ReadByte(lAddr, nIndexIn + 2);
                         bits[nIndexOut + 1] = Marshal.ReadByte(lAddr, nIndexIn + 1);
@@ -823,7 +823,7 @@ namespace WeldaVia
                     }
                 }
                 // BITMAP
-                bitmap = new Bitmap(lEdSize.width, lEdSize.height);
+                bitmap = new Bitmap(dstSize.width, dstSize.height);
 
                 Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
@@ -885,14 +885,14 @@ namespace WeldaVia
         public Bitmap ImageFromStreamWithEffectiveRect(IntPtr inSrcStream, EDSDKOriginal.EdsImageSource inImageSource, Rectangle inRect)
         {
             UInt32 lErr = 0;
-            EDSDKOriginal.EdsImageInfo lEdImgI;
+            EDSDKOriginal.EdsImageInfo imageInfo;
 
             IntPtr lImageRef = IntPtr.Zero;
             IntPtr lMemStream = IntPtr.Zero;
-            EDSDKOriginal.EdsRect lEdRectS;
-            EDSDKOriginal.EdsSize lEdSize;
-            lEdSize.width = 0;
-            lEdSize.height = 0;
+            EDSDKOriginal.EdsRect srcRect;
+            EDSDKOriginal.EdsSize dstSize;
+            dstSize.width = 0;
+            dstSize.height = 0;
             Bitmap bitmap = null;
             
             lErr = LibraryCom.EdsCreateImageRef(inSrcStream, out lImageRef);
@@ -905,25 +905,25 @@ namespace WeldaVia
             if (lErr == 0)
             {
                 // change not to thumbnail
-                lErr = LibraryCom.EdsGetImageInfo(lImageRef, inImageSource, out lEdImgI);
+                lErr = LibraryCom.EdsGetImageInfo(lImageRef, inImageSource, out imageInfo);
 
                 if (lErr == 0)
                 {
-                    lEdImgI.EffectiveRect.point.x = 0;
-                    lEdImgI.EffectiveRect.point.y = 0;
-                    lEdImgI.EffectiveRect.size.width = (Int32)lEdImgI.Width;
-                    lEdImgI.EffectiveRect.size.height = (Int32)lEdImgI.Height;
+                    imageInfo.EffectiveRect.point.x = 0;
+                    imageInfo.EffectiveRect.point.y = 0;
+                    imageInfo.EffectiveRect.size.width = (Int32)imageInfo.Width;
+                    imageInfo.EffectiveRect.size.height = (Int32)imageInfo.Height;
 
-                    lEdRectS = lEdImgI.EffectiveRect;
-                    lEdSize = lEdImgI.EffectiveRect.size;
+                    srcRect = imageInfo.EffectiveRect;
+                    dstSize = imageInfo.EffectiveRect.size;
 
-                    lErr = LibraryCom.EdsGetImage(lImageRef, inImageSource, EDSDKOriginal.EdsTargetImageType.RGB, lEdRectS, lEdSize, lMemStream);
+                    lErr = LibraryCom.EdsGetImage(lImageRef, inImageSource, EDSDKOriginal.EdsTargetImageType.RGB, srcRect, dstSize, lMemStream);
                 }
             }
 
             // This check also catches a failed decode, since the size stays 0x0 when GetImageInfo
             // fails. The memory stream and image ref made here are released on this return too.
-            if (lEdSize.width <= 0 || lEdSize.height <= 0)
+            if (dstSize.width <= 0 || dstSize.height <= 0)
             {
                 if (lMemStream != IntPtr.Zero)
                     LibraryCom.EdsRelease(lMemStream);
@@ -935,8 +935,8 @@ namespace WeldaVia
             int startPosX, startPosY, endPosX, endPosY;
             startPosX = 0;
             startPosY = 0;
-            endPosX = lEdSize.width;
-            endPosY = lEdSize.height;
+            endPosX = dstSize.width;
+            endPosY = dstSize.height;
             // The rectangle is used only when both width and height are nonzero. endPos values
             // here hold a width and height, not an end coordinate.
             if ((inRect.Width != 0) && (inRect.Height != 0))
@@ -971,7 +971,7 @@ namespace WeldaVia
                         // calc memory offset
                         xIn = i;
 
-                        int nIndexIn = (xIn + yIn * lEdSize.width) * 3;
+                        int nIndexIn = (xIn + yIn * dstSize.width) * 3;
                         int nIndexOut = (xOut + yOut * endPosX) * 3 + (nRowThumbSize - endPosX * 3) * yOut;
 
                         bits[nIndexOut + 0] = Marshal.ReadByte(lAddr, nIndexIn + 2);
