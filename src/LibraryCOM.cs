@@ -155,7 +155,7 @@ namespace WeldaVia
             uint errorCode = 2;
             try
             {
-                errorCode = (UInt32)EDSDKOriginal.EdsGetPointer(inStreamRef, out outPointer);
+                errorCode = EDSDKOriginal.EdsGetPointer(inStreamRef, out outPointer);
             }
             catch (Exception)
             {
@@ -175,7 +175,7 @@ namespace WeldaVia
             uint errorCode = 2;
             try
             {
-                errorCode = (uint)EDSDKOriginal.EdsCreateMemoryStream(inBufferSize, out outStream);
+                errorCode = EDSDKOriginal.EdsCreateMemoryStream(inBufferSize, out outStream);
             }
             catch (Exception)
             {
@@ -239,7 +239,7 @@ namespace WeldaVia
             uint errorCode = 2;
             try
             {
-                errorCode = (uint)EDSDKOriginal.EdsGetLength(inRef, out outLength);
+                errorCode = EDSDKOriginal.EdsGetLength(inRef, out outLength);
             }
             catch (Exception)
             {
@@ -379,7 +379,7 @@ namespace WeldaVia
             try
             {
                 // Reads maker note tag 0x4021 from IFD 0 as a 16-byte structure.
-                errorCode = (UInt32)GetProperty(imageRef, DirectPropertyID(kFindMakerNote, (uint)0x0000, (uint)0x4021), 0, ref outData);
+                errorCode = GetProperty(imageRef, DirectPropertyID(kFindMakerNote, 0x0000, 0x4021), 0, ref outData);
             }
             catch (Exception)
             {
@@ -400,7 +400,7 @@ namespace WeldaVia
             {
                 // Reads maker note tag 0x0083 as a 32-bit value giving the offset from the file
                 // header.
-                errorCode = (UInt32)EDSDKOriginal.EdsGetPropertyData(imageRef, DirectPropertyID(kFindMakerNote, (uint)0x0000, (uint)0x0083), 0, out outMacOffset);
+                errorCode = EDSDKOriginal.EdsGetPropertyData(imageRef, DirectPropertyID(kFindMakerNote, 0x0000, 0x0083), 0, out outMacOffset);
             }
             catch (Exception)
             {
@@ -424,7 +424,7 @@ namespace WeldaVia
                 int propertySize;
                 // Only the size of maker note tag 0x4014 is requested; that size is what is
                 // returned as the offset, and the data itself is never read.
-                errorCode = (UInt32)EDSDKOriginal.EdsGetPropertySize(imageRef, DirectPropertyID(kFindMakerNote, (uint)0x0000, (uint)0x4014), 0, out propertyType, out propertySize);
+                errorCode = EDSDKOriginal.EdsGetPropertySize(imageRef, DirectPropertyID(kFindMakerNote, 0x0000, 0x4014), 0, out propertyType, out propertySize);
                 // propertySize is assigned even when the call returns an error, so the caller must
                 // check the returned code before using the offset.
                 outEncOffset = (UInt32)propertySize;
@@ -448,7 +448,7 @@ namespace WeldaVia
             try
             {
                 // Reads maker note tag 0x0013 as four 16-bit edges.
-                errorCode = (UInt32)GetProperty(imageRef, DirectPropertyID(kFindMakerNote, (uint)0x0000, (uint)0x0013), 0, ref outRect);
+                errorCode = GetProperty(imageRef, DirectPropertyID(kFindMakerNote, 0x0000, 0x0013), 0, ref outRect);
             }
             catch (Exception)
             {
@@ -469,7 +469,7 @@ namespace WeldaVia
             {
                 // Queried through the secure layer on a stream, not on an image reference as the
                 // other tag reads are.
-                errorCode = EDSDK.EDSDK.EdsSecGetPropertyData(srcStream, (UInt32)0x0001, 0, out outXMCID);
+                errorCode = EDSDK.EDSDK.EdsSecGetPropertyData(srcStream, 0x0001, 0, out outXMCID);
             }
             catch (Exception)
             {
