@@ -51,7 +51,7 @@ namespace WeldaVia
 
                 stInitInfo.reqVersion = 0;
                 stInitInfo.reserved = new int[128];
-                stInitInfo.reqVersion = 33619968u;
+                stInitInfo.reqVersion = UCS.UCCMS_ENGINE_VERSION;
                 // Any exception here, for example when the library cannot be loaded, turns colour
                 // management off for the whole process.
                 UCS.UCSInitialize(ref stInitInfo);
@@ -68,18 +68,17 @@ namespace WeldaVia
         {
             // Locking as Format24bppRgb gives the 3-byte pixel layout that Apply assumes. The
             // buffer is read and written in place.
-            BitmapData bits_ = ioBitmap.LockBits(new Rectangle(0, 0, ioBitmap.Width, ioBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            Bitmap bitmap = ioBitmap; 
+            BitmapData bits = ioBitmap.LockBits(new Rectangle(0, 0, ioBitmap.Width, ioBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
             // Any colour space other than AdobeRGB uses the sRGB profile. The bitmap is unlocked
             // even when Apply throws.
             try
             {
-                Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)bitmap.Width, (uint)bitmap.Height, bits_.Scan0, bits_.Scan0, true, (uint)bitmap.Width);
+                Apply((inColorSpace == EnumColorSpace.kEnumColorSpace_AdobeRGB ? m_aPath : m_sPath), (uint)ioBitmap.Width, (uint)ioBitmap.Height, bits.Scan0, bits.Scan0, true, (uint)ioBitmap.Width);
             }
             finally
             {
-                ioBitmap.UnlockBits(bits_);
+                ioBitmap.UnlockBits(bits);
             }
         }
 
@@ -135,7 +134,7 @@ namespace WeldaVia
 
             stInitInfo.reqVersion = 0;
             stInitInfo.reserved = new int[128];
-            stInitInfo.reqVersion = 33619968u;
+            stInitInfo.reqVersion = UCS.UCCMS_ENGINE_VERSION;
             status = UCS.UCSInitialize(ref stInitInfo);
 
             // Each step runs only if every earlier one returned 0. Status keeps the first failure
@@ -149,31 +148,31 @@ namespace WeldaVia
                 dstProf = new UCS.ucsProfileDescriptor();
 
                 srcProf.filename = pICCProfile;
-                srcProf.version = 33554432u;
-                srcProf.type = 0u;
-                srcProf.byteOrder = 0u;
-                srcProf.reqVersion = 33619968u;
+                srcProf.version = UCS.PROFILE_DESCRIPTOR_VERSION;
+                srcProf.type = UCS.UCS_ONDISK;
+                srcProf.byteOrder = UCS.UCS_BIG_ENDIAN;
+                srcProf.reqVersion = UCS.UCCMS_ENGINE_VERSION;
                 srcProf.reserved = new int[19];
-                srcProf.openMode = 1u;
+                srcProf.openMode = UCS.UCS_READ;
 
                 dstProf.filename = lpStr.ToString();
-                dstProf.version = 33554432u;
-                dstProf.type = 0u;
-                dstProf.byteOrder = 0u;
-                dstProf.reqVersion = 33619968u;
+                dstProf.version = UCS.PROFILE_DESCRIPTOR_VERSION;
+                dstProf.type = UCS.UCS_ONDISK;
+                dstProf.byteOrder = UCS.UCS_BIG_ENDIAN;
+                dstProf.reqVersion = UCS.UCCMS_ENGINE_VERSION;
                 dstProf.reserved = new int[19];
-                dstProf.openMode = 1u;
+                dstProf.openMode = UCS.UCS_READ;
 
-                status = UCS.UCSOpenProfile(ref srcProf, ref hSrcProfile, 1);
+                status = UCS.UCSOpenProfile(ref srcProf, ref hSrcProfile, UCS.UCS_READ);
                 if (status == 0)
                 {
-                    status = UCS.UCSOpenProfile(ref dstProf, ref hDstProfile, 1);
+                    status = UCS.UCSOpenProfile(ref dstProf, ref hDstProfile, UCS.UCS_READ);
                     if (status == 0)
                     {
                         /*
                          * Create a transform.
                          */
-                        status = UCS.UCSCreateColorMatchingXform(ref srcProf, ref dstProf, 0, ref hXform, 0, 0, 0, 1);
+                        status = UCS.UCSCreateColorMatchingXform(ref srcProf, ref dstProf, 0, ref hXform, 0, 0, UCS.UCS_DEFAULT_OPTIMIZATION_HINTS, UCS.UCS_PERCEPTUAL);
                         if (status == 0)
                         {
                             /*
@@ -182,7 +181,7 @@ namespace WeldaVia
                              * we could get a significant speed increase out of using
                              * Caching.
                              */
-                            status = UCS.UCSEnableCache(hXform, 2u);
+                            status = UCS.UCSEnableCache(hXform, UCS.UCS_DEFAULT_CACHE);
                             if (status == 0)
                             {
                                 /*
@@ -201,7 +200,7 @@ namespace WeldaVia
                                 outPixmap.baseAddr = new IntPtr[4];
                                 outPixmap.bitOffsets = new ushort[4];
 
-                                inPixmap.version = 1;
+                                inPixmap.version = UCS.UCS_PIXMAP_VERSION;
                                 inPixmap.numComps = 3;
                                 inPixmap.numPixels = dwWidth * dwHeight;
                                 inPixmap.bits[0] = inPixmap.bits[1] = inPixmap.bits[2] = inPixmap.bits[3] = 8;
@@ -213,7 +212,7 @@ namespace WeldaVia
                                 inPixmap.baseAddr[1] = pSrc + 1;
                                 inPixmap.baseAddr[2] = pSrc + 2;
 
-                                outPixmap.version = 1;
+                                outPixmap.version = UCS.UCS_PIXMAP_VERSION;
                                 outPixmap.numComps = 3;
                                 outPixmap.numPixels = dwWidth * dwHeight;
                                 outPixmap.bits[0] = outPixmap.bits[1] = outPixmap.bits[2] = outPixmap.bits[3] = 8;
