@@ -85,8 +85,7 @@ namespace WeldaVia
                 // 実行インスタンスの取得
                 DecryptoInfoContext context = (DecryptoInfoContext)ContextObject;
                 // コンテキストを作成
-                ProcessCallbackEventArgs Args = new ProcessCallbackEventArgs(this, context.ProcessIndex, context.TotalProcessCount);
-                return Args;
+                return new ProcessCallbackEventArgs(this, context.ProcessIndex, context.TotalProcessCount);
             }
 
             set { m_args = value; }

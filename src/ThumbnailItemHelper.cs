@@ -74,16 +74,16 @@ namespace WeldaVia
         public static void DrawShadow(PaintEventArgs pe, Rectangle rect)
         {
             int shadowWidth = 3;
-            int brghtness = 80;
-            using (Brush brsh = new SolidBrush(Color.FromArgb(brghtness, 0, 0, 0)))
+            int alpha = 80;
+            using (Brush brush = new SolidBrush(Color.FromArgb(alpha, 0, 0, 0)))
             {
-                pe.Graphics.FillRectangle(brsh, rect.Right, rect.Top + shadowWidth, shadowWidth, rect.Height - shadowWidth); 
-                pe.Graphics.FillRectangle(brsh, rect.Left + shadowWidth, rect.Bottom, rect.Width, shadowWidth); 
+                pe.Graphics.FillRectangle(brush, rect.Right, rect.Top + shadowWidth, shadowWidth, rect.Height - shadowWidth); 
+                pe.Graphics.FillRectangle(brush, rect.Left + shadowWidth, rect.Bottom, rect.Width, shadowWidth); 
                 for (int i = 0; i < 4; ++i)
                 {
                     // Integer alpha falls per pass as 48, 28, 16, 9.
-                    brghtness = brghtness*3/5;
-                    using (Pen p = new Pen(Color.FromArgb(brghtness, 0, 0, 0), 1.0f))
+                    alpha = alpha*3/5;
+                    using (Pen p = new Pen(Color.FromArgb(alpha, 0, 0, 0), 1.0f))
                     {
                         pe.Graphics.DrawLine(p,
                             new Point(rect.Right + shadowWidth + i,

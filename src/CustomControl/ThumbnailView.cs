@@ -982,10 +982,10 @@ namespace CustomControl
                 retrieveItemList = new List<RetrieveItemArgs>();
             }
             IThumbnailItem ti = (thmCtrlList[index]);
-            RetrieveItemArgs rtia = new RetrieveItemArgs();
-            rtia.index = index;
-            rtia.itemControl = thmCtrlList[index];
-            retrieveItemList.Add(rtia);
+            RetrieveItemArgs retrieveArgs = new RetrieveItemArgs();
+            retrieveArgs.index = index;
+            retrieveArgs.itemControl = thmCtrlList[index];
+            retrieveItemList.Add(retrieveArgs);
             timer1.Enabled = true;
             ti.SetImageSize(Size, thumbnailImageSize);
         }
