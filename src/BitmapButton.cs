@@ -11,7 +11,7 @@ namespace WeldaVia
 		{
 			None,
 			Normal,
-			Facused,
+			Focused,
 			MouseOver,
 			Disable
 		}
@@ -412,14 +412,14 @@ namespace WeldaVia
 			if((Status == ButtonStatus.Normal) ||
 				(Status == ButtonStatus.MouseOver))
 			{
-				Status = ButtonStatus.Facused;
+				Status = ButtonStatus.Focused;
 			}
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
 			base.OnMouseUp (e);
-			// With IsPressed true the button stays in the Facused state after the mouse is
+			// With IsPressed true the button stays in the Focused state after the mouse is
 			// released, until focus is lost or the state is set from outside.
 			if((!IsPressed)&&(Enabled))
 			{
@@ -499,7 +499,7 @@ namespace WeldaVia
 						imageCur = ImageNormal;
 					}
 					break;
-				case ButtonStatus.Facused:
+				case ButtonStatus.Focused:
 					if(ImageFocused != null)
 					{
 						imageCur = ImageFocused;

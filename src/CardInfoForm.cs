@@ -52,12 +52,12 @@ namespace WeldaVia
 			String [] items = new String[2];
 			{
 				String idString = "";
-				foreach( byte onechar in appletInfo.appletID )
+				foreach( byte idByte in appletInfo.appletID )
 				{
 					// Each ID byte becomes two upper-case hex digits, so bytes 0xA0 0x00 0x01 give
 					// "A00001". The version below is padded to eight digits, so 0x102 gives
 					// "00000102".
-					idString += String.Format( "{0:X2}", onechar );
+					idString += String.Format( "{0:X2}", idByte );
 				}
 				items[0] = idString;
 			}
