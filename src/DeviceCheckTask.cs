@@ -63,8 +63,7 @@ namespace WeldaVia
             get
             {
                 // Counts are always zero because the device check has no batch position.
-                ProcessCallbackEventArgs args = new ProcessCallbackEventArgs(this, 0, 0);
-                return args;
+                return new ProcessCallbackEventArgs(this, 0, 0);
             }
             set
             {

@@ -56,8 +56,6 @@ namespace WeldaVia
         {
             // Execute returns 0 once AddFile is called, whatever AddFile does, and 1 only when
             // there is no context.
-            uint ret = 0;
-
             if (ContextObject == null)
             {
                 return 1;
@@ -70,7 +68,7 @@ namespace WeldaVia
             //ファイル追加処理
             obj.MainControllerObj.AddFile(obj.FilePath);
 
-            return ret;
+            return 0;
         }
 
         /// <summary>
@@ -90,8 +88,7 @@ namespace WeldaVia
 
                 // A new args object is built on every read; the value stored by the setter is
                 // never returned.
-                ProcessCallbackEventArgs args = new ProcessCallbackEventArgs(this, contextObj.ProcessIndex, contextObj.TotalProcessCount);
-                return args;
+                return new ProcessCallbackEventArgs(this, contextObj.ProcessIndex, contextObj.TotalProcessCount);
             }
             set
             {
