@@ -143,8 +143,8 @@ namespace WeldaVia
 
         public bool MacData { get { return m_hasMacData; } }
         public bool EncData { get { return m_hasEncData; } }
-        private bool m_IsMulitpleExposure = false;
-        public bool IsMulitpleExposure { get { return m_IsMulitpleExposure; } }
+        private bool m_IsMultipleExposure = false;
+        public bool IsMultipleExposure { get { return m_IsMultipleExposure; } }
 
         private bool m_isJPEG = false;
         public bool IsJPEG { get { return m_isJPEG; } }
@@ -483,7 +483,7 @@ namespace WeldaVia
                 lErr = LibraryCom.GetMultipleExposure(m_imageRef, ref multiple);
                 if (lErr == 0 && multiple.MultipleExposure != 0)
                     isMultiple = true;
-                m_IsMulitpleExposure = isMultiple;
+                m_IsMultipleExposure = isMultiple;
 
                 // For the EOS images with encrypted thumbnail (5DMarkII, 50D, 500D)
                 if (m_hasEncData)

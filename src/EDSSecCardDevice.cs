@@ -42,8 +42,8 @@ namespace WeldaVia
 		private EDSDKOriginal.EdsProgressCallback      decryptoProgressCallback;
 
 		private uint        m_XMCID;
-		private bool		m_validConnetionPre;
-		private bool		m_validConnetion;
+		private bool		m_validConnectionPre;
+		private bool		m_validConnection;
 
 		private EnumCardStatus m_cardStatus;
 
@@ -75,24 +75,24 @@ namespace WeldaVia
 				return m_XMCID;
 			}
 		}
-		public bool ValidConnetion
+		public bool ValidConnection
 		{
 			//--------------------------------------------------------------------
 			//  カードとの接続状態プロパティ
 			//--------------------------------------------------------------------
 			get 
 			{
-				return m_validConnetion;
+				return m_validConnection;
 			}
 			set
 			{
 				// The prior state is kept so CheckDeviceConnection can detect a change and raise
 				// deviceConnectStateChanged. Only a real change overwrites it, so setting the same
 				// value again does not hide a change that has not been reported yet.
-				if ( m_validConnetion != value )
-					m_validConnetionPre	= m_validConnetion;
-				m_validConnetion	= value;
-				if ( !m_validConnetion )
+				if ( m_validConnection != value )
+					m_validConnectionPre	= m_validConnection;
+				m_validConnection	= value;
+				if ( !m_validConnection )
 				{
 					// Dropping the connection forgets the applet. m_cardStatus and m_XMCID are
 					// reset only by DisconnectApplet.
@@ -187,7 +187,7 @@ namespace WeldaVia
 				// 操作認証カードアプレットへの接続
 				//--------------------------------------------------------------------
 
-				if ( ValidConnetion )
+				if ( ValidConnection )
 				{	// 既に接続ずみ
 					// When already connected, this returns the status of the last full connect
 					// without touching the card.
@@ -198,7 +198,7 @@ namespace WeldaVia
 				// keep their current values. After a failed one, the whole sequence runs again.
 				if ( m_connectAppletStatus == 0 && EDSDK.EDSDK.EdsSecConnectionCheck( m_deviceRef ) == 0 )
 				{	// 実際に繋がっている
-					ValidConnetion	= true;
+					ValidConnection	= true;
 					return	m_connectAppletStatus;
 				}
 				EDSDK.EdsSecAppletType validApplet	= EDSDK.EdsSecAppletType.kEdsSecAppletType_Unknown;
@@ -291,7 +291,7 @@ namespace WeldaVia
 				if ( m_connectAppletStatus == 0 )
 				{
 					// The connection counts as valid only after authentication succeeds.
-					ValidConnetion = true;
+					ValidConnection = true;
 					m_appletType				= validApplet;
 
 					//XMCの選択
@@ -353,7 +353,7 @@ namespace WeldaVia
 				}
 				m_deviceRef = IntPtr.Zero;
 
-				ValidConnetion = false;
+				ValidConnection = false;
 				m_cardStatus = EnumCardStatus.kEnumCardStatus_Invalid;
 				m_XMCID		= 0;
 				return 0;
@@ -386,10 +386,10 @@ namespace WeldaVia
 				//--------------------------------------------------------------------
 				// リスナにデバイス接続状態に変化があったことを通知する
 				//--------------------------------------------------------------------
-				if( m_validConnetionPre != m_validConnetion )
+				if( m_validConnectionPre != m_validConnection )
 				{
 					//接続状態が前回と異なった
-					m_validConnetionPre = m_validConnetion;
+					m_validConnectionPre = m_validConnection;
 					if (this.deviceConnectStateChanged != null)
 					{
 						deviceConnectStateChanged(this, EventArgs.Empty);

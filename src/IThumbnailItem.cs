@@ -45,7 +45,7 @@ namespace WeldaVia
         {
             get;
         }
-        String LabelNmae
+        String LabelName
         {
             get;
             set;

@@ -39,16 +39,16 @@ namespace WeldaVia
         private EnumImgViewMode m_EnumImgViewMode;
 
         //サムネイルデータリスト ALL
-        private List<ThmbnailData> m_thmbnailListALL;
+        private List<ThumbnailData> m_thumbnailListALL;
 
         //サムネイルデータリスト 表示用サムネイル Index
-        private List<int> m_thmbnailIdxListDISP;
+        private List<int> m_thumbnailIdxListDISP;
 
         //ソート前サムネイルデータリスト 表示用サムネイル Index
-        private List<int> m_thmbnailIdxListDISPNoSort;
+        private List<int> m_thumbnailIdxListDISPNoSort;
 
         //表示専用のサムネイルデータクラス
-        private class ThmbnailData
+        private class ThumbnailData
         {
             public bool needDelete;
             public int index;
@@ -78,9 +78,9 @@ namespace WeldaVia
         {
             m_cardDevice = EDSSecCardDevice.Instance;
 
-            m_thmbnailListALL = new List<ThmbnailData>();
-            m_thmbnailIdxListDISP = new List<int>();
-            m_thmbnailIdxListDISPNoSort = new List<int>();
+            m_thumbnailListALL = new List<ThumbnailData>();
+            m_thumbnailIdxListDISP = new List<int>();
+            m_thumbnailIdxListDISPNoSort = new List<int>();
 
             m_index = 0;
             CreateDispThumbList();
@@ -104,15 +104,15 @@ namespace WeldaVia
         {
             // Without a valid card connection or encrypted data, this is always false, whatever
             // IDs are stored.
-            if (!m_cardDevice.ValidConnetion) return false; 
+            if (!m_cardDevice.ValidConnection) return false; 
             if (!HasEncData) return false;
 
-            ThmbnailData thumbnail = null;
+            ThumbnailData thumbnail = null;
             lock (this)
             {
-                if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                 {
-                    thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                    thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                 }
             }
 
@@ -126,7 +126,7 @@ namespace WeldaVia
         //与えられたXMCIDが合致しているかを判定する
         public bool IsSameXMCID(bool inHasEncData, uint inXMCID)
         {
-            if (!m_cardDevice.ValidConnetion) { return false; }
+            if (!m_cardDevice.ValidConnection) { return false; }
             if (!inHasEncData) { return false; }
 
             if (inXMCID == m_cardDevice.XMCID)
@@ -141,12 +141,12 @@ namespace WeldaVia
         public bool IsNeedDecryptoThumbnail(string inFullPath)
         {
             bool bRet = false;
-            ThmbnailData contents = null;
+            ThumbnailData contents = null;
             int i;
             int j = -1;
-            for (i = 0; i < m_thmbnailIdxListDISP.Count; i++)
+            for (i = 0; i < m_thumbnailIdxListDISP.Count; i++)
             {
-                contents = m_thmbnailListALL[m_thmbnailIdxListDISP[i]];
+                contents = m_thumbnailListALL[m_thumbnailIdxListDISP[i]];
                 if (string.Compare(inFullPath, contents.fullPath, true) == 0)
                 {
                     j = i;
@@ -172,18 +172,18 @@ namespace WeldaVia
         /// Paths are compared without case against the full list, so hidden entries are found too.
         /// Null is returned when there is no match.
         /// </summary>
-        private ThmbnailData GetThumbnailDataFromPath(string inFullPath)
+        private ThumbnailData GetThumbnailDataFromPath(string inFullPath)
         {
-            ThmbnailData thumbnail = null;
+            ThumbnailData thumbnail = null;
             int i;
-            int cnt = m_thmbnailListALL.Count;
+            int cnt = m_thumbnailListALL.Count;
             lock (this)
             {
                 for (i = 0; i < cnt; i++)
                 {
-                    if (string.Compare(inFullPath, m_thmbnailListALL[i].fullPath, true) == 0)
+                    if (string.Compare(inFullPath, m_thumbnailListALL[i].fullPath, true) == 0)
                     {
-                        thumbnail = m_thmbnailListALL[i];
+                        thumbnail = m_thumbnailListALL[i];
                         break;
                     }
                 }
@@ -211,11 +211,11 @@ namespace WeldaVia
                         || string.Compare(ext, ".TIF", true) == 0
                     )
                     {
-                        int cnt = m_thmbnailListALL.Count;
+                        int cnt = m_thumbnailListALL.Count;
                         int i;
                         for (i = 0; i < cnt; i++)
                         {
-                            if (string.Compare(inFilePath, m_thmbnailListALL[i].fullPath, true) == 0)
+                            if (string.Compare(inFilePath, m_thumbnailListALL[i].fullPath, true) == 0)
                             {
                                 break;
                             }
@@ -231,9 +231,9 @@ namespace WeldaVia
         }
 
         //inFilePathのファイルを処理できるようにデータを作る
-        private ThmbnailData PrepareThumbData(int index, string inFilePath)
+        private ThumbnailData PrepareThumbData(int index, string inFilePath)
         {
-            ThmbnailData t = new ThmbnailData();
+            ThumbnailData t = new ThumbnailData();
             t.index = index;
             t.needDelete = false;
             t.fullPath = inFilePath;
@@ -263,13 +263,13 @@ namespace WeldaVia
             bool bRet = true;
             lock (this)
             {
-                ThmbnailData thumbnail = PrepareThumbData(index, inFilePath);
+                ThumbnailData thumbnail = PrepareThumbData(index, inFilePath);
                 // A negative index leaves the list unchanged, but true is still returned. A file
                 // that cannot be initialized is not inserted, and false is returned.
                 bRet = thumbnail != null;
                 if (index >= 0 && bRet)
                 {
-                    m_thmbnailListALL.Insert(index, thumbnail);
+                    m_thumbnailListALL.Insert(index, thumbnail);
                 }
             }
             return bRet;
@@ -286,12 +286,12 @@ namespace WeldaVia
                 // list.
                 if (CheckFile(inFilePath))
                 {
-                    int index = m_thmbnailListALL.Count;
+                    int index = m_thumbnailListALL.Count;
 
-                    ThmbnailData thumbnail = PrepareThumbData(index, inFilePath);
+                    ThumbnailData thumbnail = PrepareThumbData(index, inFilePath);
 
                     // A file whose image cannot be initialized is not added.
-                    if (thumbnail != null) m_thmbnailListALL.Add(thumbnail);
+                    if (thumbnail != null) m_thumbnailListALL.Add(thumbnail);
                 }
             }
             return bRet;
@@ -300,14 +300,14 @@ namespace WeldaVia
         public int ThumbnailCount()
         {
             // This counts displayed entries. AllThumbnailCount counts the full list.
-            return m_thmbnailIdxListDISP.Count;
+            return m_thumbnailIdxListDISP.Count;
         }
         public int AllThumbnailCount()
         {
             int cnt = 0;
             lock (this)
             {
-                cnt = m_thmbnailListALL.Count;
+                cnt = m_thumbnailListALL.Count;
             }
             return cnt;
         }
@@ -315,9 +315,9 @@ namespace WeldaVia
         public int DispIndexFromFilePath(string inFilePath)
         {
             int ret = -1;
-            for (int i = 0; i < m_thmbnailIdxListDISP.Count; i++)
+            for (int i = 0; i < m_thumbnailIdxListDISP.Count; i++)
             {
-                if (string.Compare(inFilePath, m_thmbnailListALL[m_thmbnailIdxListDISP[i]].fullPath, true) == 0)
+                if (string.Compare(inFilePath, m_thumbnailListALL[m_thumbnailIdxListDISP[i]].fullPath, true) == 0)
                 {
                     ret = i;
                     break;
@@ -328,7 +328,7 @@ namespace WeldaVia
         //指定したindexのfile pathを返す
         public string FilePathFromIndex(int index)
         {
-            if (index >= m_thmbnailIdxListDISP.Count)
+            if (index >= m_thumbnailIdxListDISP.Count)
             {
                 return "";
             }
@@ -336,11 +336,11 @@ namespace WeldaVia
             {
                 if (m_ThumbSortMode == EnumThumbSortMode.kEnumThumbSortMode_FileName)
                 {
-                    return m_thmbnailListALL[m_thmbnailIdxListDISP[index]].fullPath;
+                    return m_thumbnailListALL[m_thumbnailIdxListDISP[index]].fullPath;
                 }
                 else
                 {
-                    return m_thmbnailListALL[m_thmbnailIdxListDISP[index]].fullPath;
+                    return m_thumbnailListALL[m_thumbnailIdxListDISP[index]].fullPath;
                 }
             }
         }
@@ -397,9 +397,9 @@ namespace WeldaVia
             int[] result = null;
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
                         total++;
                     }
@@ -408,9 +408,9 @@ namespace WeldaVia
                 // exactly. The values are display positions, not full-list indices.
                 result = new int[total];
                 int nextidx = 0;
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
                         result[nextidx] = ii;
                         nextidx++;
@@ -428,20 +428,20 @@ namespace WeldaVia
             string[] result = null;
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
                         total++;
                     }
                 }
                 result = new string[total];
                 int nextidx = 0;
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
-                        result[nextidx] = m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].fullPath;
+                        result[nextidx] = m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].fullPath;
                         nextidx++;
                     }
                 }
@@ -456,10 +456,10 @@ namespace WeldaVia
             string[] result = null;
             lock (this)
             {
-                result = new string[m_thmbnailListALL.Count];
-                for (ii = 0; ii < m_thmbnailListALL.Count; ii++)
+                result = new string[m_thumbnailListALL.Count];
+                for (ii = 0; ii < m_thumbnailListALL.Count; ii++)
                 {
-                    result[ii] = m_thmbnailListALL[ii].fullPath;
+                    result[ii] = m_thumbnailListALL[ii].fullPath;
                 }
             }
             return result;
@@ -472,9 +472,9 @@ namespace WeldaVia
             List<string> imgList = new List<string>();
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailListALL.Count; ii++)
+                for (ii = 0; ii < m_thumbnailListALL.Count; ii++)
                 {
-                    imgList.Add(m_thmbnailListALL[ii].fullPath);
+                    imgList.Add(m_thumbnailListALL[ii].fullPath);
                 }
             }
             return imgList;
@@ -487,10 +487,10 @@ namespace WeldaVia
             string[] result = null;
             lock (this)
             {
-                result = new string[m_thmbnailIdxListDISP.Count];
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                result = new string[m_thumbnailIdxListDISP.Count];
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    result[ii] = m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].fullPath;
+                    result[ii] = m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].fullPath;
                 }
             }
             return result;
@@ -503,9 +503,9 @@ namespace WeldaVia
             List<string> imgList = new List<string>();
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    imgList.Add(m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].fullPath);
+                    imgList.Add(m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].fullPath);
                 }
             }
             return imgList;
@@ -519,20 +519,20 @@ namespace WeldaVia
             string[] result = null;
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
                         total++;
                     }
                 }
                 result = new string[total];
                 int nextidx = 0;
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected)
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected)
                     {
-                        result[nextidx] = m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].fullPath;
+                        result[nextidx] = m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].fullPath;
                         nextidx++;
                     }
                 }
@@ -547,11 +547,11 @@ namespace WeldaVia
             List<string> imgList = new List<string>();
             lock (this)
             {
-                for (ii = 0; ii < m_thmbnailIdxListDISP.Count; ii++)
+                for (ii = 0; ii < m_thumbnailIdxListDISP.Count; ii++)
                 {
-                    if (m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].isSelected) 
+                    if (m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].isSelected) 
                     {
-                        imgList.Add(m_thmbnailListALL[m_thmbnailIdxListDISP[ii]].fullPath);
+                        imgList.Add(m_thumbnailListALL[m_thumbnailIdxListDISP[ii]].fullPath);
                     }
                 }
             }
@@ -565,17 +565,17 @@ namespace WeldaVia
             string result = "";
 
             int i;
-            int cnt = m_thmbnailIdxListDISP.Count;
+            int cnt = m_thumbnailIdxListDISP.Count;
             // This returns the first focused entry in display order. It returns "" when none is
             // focused, or when the focused entry is filtered out of the display.
             for (i = 0; i < cnt; i++)
             {
-                int idx = m_thmbnailIdxListDISP[i];
-                if (idx < m_thmbnailListALL.Count)
+                int idx = m_thumbnailIdxListDISP[i];
+                if (idx < m_thumbnailListALL.Count)
                 {
-                    if (true == m_thmbnailListALL[idx].isFocused)
+                    if (true == m_thumbnailListALL[idx].isFocused)
                     {
-                        result = m_thmbnailListALL[idx].fullPath;
+                        result = m_thumbnailListALL[idx].fullPath;
                         break;
                     }
                 }
@@ -596,13 +596,13 @@ namespace WeldaVia
             string filename = "";
 
             int i;
-            int cnt = m_thmbnailIdxListDISP.Count;
+            int cnt = m_thumbnailIdxListDISP.Count;
             for (i = 0; i < cnt; i++)
             {
-                int idx = m_thmbnailIdxListDISP[i];
-                if (idx < m_thmbnailListALL.Count)
+                int idx = m_thumbnailIdxListDISP[i];
+                if (idx < m_thumbnailListALL.Count)
                 {
-                    filename = m_thmbnailListALL[idx].fullPath;
+                    filename = m_thumbnailListALL[idx].fullPath;
                     if (string.Compare(filename, inSearchFilename, true) == 0)
                     {
                         ret = i;
@@ -625,31 +625,31 @@ namespace WeldaVia
             int findIndex = -1;
             lock (this)
             {
-                int cnt = m_thmbnailListALL.Count;
+                int cnt = m_thumbnailListALL.Count;
                 // Every entry's focus is cleared, including entries that are not displayed, and
                 // then the match gets focus. If nothing matches, the previously focused entry gets
                 // focus back; if several were focused, the last one found is kept. The return
                 // value is true only when the name matched.
                 for (i = 0; i < cnt; i++)
                 {
-                    if (true == m_thmbnailListALL[i].isFocused)
+                    if (true == m_thumbnailListALL[i].isFocused)
                     {
                         focusedIndex = i;
                     }
-                    if (string.Compare(filename, m_thmbnailListALL[i].fullPath, true) == 0)
+                    if (string.Compare(filename, m_thumbnailListALL[i].fullPath, true) == 0)
                     {
                         findIndex = i;
                     }
-                    m_thmbnailListALL[i].isFocused = false;
+                    m_thumbnailListALL[i].isFocused = false;
                 }
                 if (-1 != findIndex)
                 {
-                    m_thmbnailListALL[findIndex].isFocused = true;
+                    m_thumbnailListALL[findIndex].isFocused = true;
                     bRet = true;
                 }
                 else if (-1 != focusedIndex)
                 {
-                    m_thmbnailListALL[focusedIndex].isFocused = true;
+                    m_thumbnailListALL[focusedIndex].isFocused = true;
                 }
             }
             return bRet;
@@ -666,9 +666,9 @@ namespace WeldaVia
                 // already made are kept.
                 for (i = startIndex; i <= endIndex; i++)
                 {
-                    if (i >= 0 && i < m_thmbnailIdxListDISP.Count)
+                    if (i >= 0 && i < m_thumbnailIdxListDISP.Count)
                     {
-                        m_thmbnailListALL[m_thmbnailIdxListDISP[i]].isSelected = true;
+                        m_thumbnailListALL[m_thumbnailIdxListDISP[i]].isSelected = true;
                     }
                 }
             }
@@ -680,9 +680,9 @@ namespace WeldaVia
             int i;
             lock (this)
             {
-                for (i = 0; i < m_thmbnailIdxListDISP.Count; i++)
+                for (i = 0; i < m_thumbnailIdxListDISP.Count; i++)
                 {
-                    m_thmbnailListALL[m_thmbnailIdxListDISP[i]].isSelected = true;
+                    m_thumbnailListALL[m_thumbnailIdxListDISP[i]].isSelected = true;
                 }
             }
 
@@ -694,19 +694,19 @@ namespace WeldaVia
             // A position equal to the count is taken as the last entry, for example after the last
             // item has been removed. With 3 entries, 3 becomes 2. Focus on other entries is not
             // cleared here.
-            if (focusIndex == m_thmbnailIdxListDISP.Count)
+            if (focusIndex == m_thumbnailIdxListDISP.Count)
             {
                 focusIndex--;
             }
-            if (focusIndex < 0 || focusIndex >= m_thmbnailIdxListDISP.Count)
+            if (focusIndex < 0 || focusIndex >= m_thumbnailIdxListDISP.Count)
             {
                 return;
             }
-            int i = m_thmbnailIdxListDISP[focusIndex];
-            if (i < m_thmbnailListALL.Count)
+            int i = m_thumbnailIdxListDISP[focusIndex];
+            if (i < m_thumbnailListALL.Count)
             {
-                m_thmbnailListALL[i].isFocused = true;
-                m_thmbnailListALL[i].isSelected = true;
+                m_thumbnailListALL[i].isFocused = true;
+                m_thumbnailListALL[i].isSelected = true;
             }
         }
 
@@ -714,10 +714,10 @@ namespace WeldaVia
         public void ClearFocusWithIndex(int focusIndex)
         {
             // focusIndex must be a valid display position.
-            int i = m_thmbnailIdxListDISP[focusIndex];
-            if (i < m_thmbnailListALL.Count)
+            int i = m_thumbnailIdxListDISP[focusIndex];
+            if (i < m_thumbnailListALL.Count)
             {
-                m_thmbnailListALL[i].isFocused = false;
+                m_thumbnailListALL[i].isFocused = false;
             }
         }
 
@@ -727,10 +727,10 @@ namespace WeldaVia
         {
             // This covers the full list, including entries hidden by the current mode.
             // UnSelectAllThumbnail touches only displayed entries.
-            for (int i = 0; i < m_thmbnailListALL.Count; i++)
+            for (int i = 0; i < m_thumbnailListALL.Count; i++)
             {
-                m_thmbnailListALL[i].isFocused = false;
-                m_thmbnailListALL[i].isSelected = false;
+                m_thumbnailListALL[i].isFocused = false;
+                m_thumbnailListALL[i].isSelected = false;
             }
         }
 
@@ -741,13 +741,13 @@ namespace WeldaVia
             int cnt;
             //サムネイルの一覧から外部でエクスポートしてきた画像のサムネイルを
             //再描画可能な状態にする
-            cnt = m_thmbnailIdxListDISP.Count;
+            cnt = m_thumbnailIdxListDISP.Count;
             for (j = 0; j < cnt; j++)
             {
-                int index = m_thmbnailIdxListDISP[j];
+                int index = m_thumbnailIdxListDISP[j];
                 if (index < 0) continue;
-                if (index >= m_thmbnailListALL.Count) continue;
-                ThmbnailData thumbnail = m_thmbnailListALL[index];
+                if (index >= m_thumbnailListALL.Count) continue;
+                ThumbnailData thumbnail = m_thumbnailListALL[index];
                 // index here is a position in the full list. The fresh entry is inserted in front
                 // of the old one, which moves the old one to index + 1 before it is removed and
                 // its image released. The new entry re-reads the file, so its verify and decrypt
@@ -759,7 +759,7 @@ namespace WeldaVia
                     if (!InsertFile(index, inFilePath)) break;
                     //古いデータを削除する
                     thumbnail.image.DisposeAll();
-                    m_thmbnailListALL.RemoveAt(index + 1);
+                    m_thumbnailListALL.RemoveAt(index + 1);
                     break;
                 }
             }
@@ -773,30 +773,30 @@ namespace WeldaVia
                 //1回目は選択されているものに削除フラグを立てる
                 int i;
                 int searchIndex;
-                for (i = 0; i < m_thmbnailIdxListDISP.Count; i++)
+                for (i = 0; i < m_thumbnailIdxListDISP.Count; i++)
                 {
-                    searchIndex = m_thmbnailIdxListDISP[i];
-                    if (searchIndex >= m_thmbnailListALL.Count) continue;
+                    searchIndex = m_thumbnailIdxListDISP[i];
+                    if (searchIndex >= m_thumbnailListALL.Count) continue;
 
-                    if (m_thmbnailListALL[searchIndex].isSelected)
+                    if (m_thumbnailListALL[searchIndex].isSelected)
                     {
-                        m_thmbnailListALL[searchIndex].needDelete = true;
+                        m_thumbnailListALL[searchIndex].needDelete = true;
                     }
                 }
 
                 //2回目はDelflagを使って削除操作をする
                 i = 0;
-                if (m_thmbnailListALL.Count > 0)
+                if (m_thumbnailListALL.Count > 0)
                 {
                     // i advances only when nothing is removed, because RemoveAt moves the next
                     // entry into slot i. Each removed image has its resources released before it
                     // leaves the list.
-                    while (i < m_thmbnailListALL.Count)
+                    while (i < m_thumbnailListALL.Count)
                     {
-                        if (m_thmbnailListALL[i].needDelete)
+                        if (m_thumbnailListALL[i].needDelete)
                         {
-                            m_thmbnailListALL[i].image.DisposeAll();
-                            m_thmbnailListALL.RemoveAt(i);
+                            m_thumbnailListALL[i].image.DisposeAll();
+                            m_thumbnailListALL.RemoveAt(i);
                         }
                         else
                         {
@@ -814,9 +814,9 @@ namespace WeldaVia
             int i;
             lock (this)
             {
-                for (i = 0; i < m_thmbnailIdxListDISP.Count; i++)
+                for (i = 0; i < m_thumbnailIdxListDISP.Count; i++)
                 {
-                    m_thmbnailListALL[m_thmbnailIdxListDISP[i]].isSelected = false;
+                    m_thumbnailListALL[m_thumbnailIdxListDISP[i]].isSelected = false;
                 }
             }
         }
@@ -826,11 +826,11 @@ namespace WeldaVia
         {
             int j;
             int i = -1;
-            ThmbnailData thumbnail;
+            ThumbnailData thumbnail;
 
-            for (j = 0; j < m_thmbnailIdxListDISP.Count; j++)
+            for (j = 0; j < m_thumbnailIdxListDISP.Count; j++)
             {
-                thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[j]];
+                thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[j]];
                 if (0 == string.Compare(inFilePath, thumbnail.fullPath, true))
                 {
                     i = j;
@@ -849,7 +849,7 @@ namespace WeldaVia
         }
 
         //同じオブジェクトとみなせるIDかどうかを判定する
-        private bool IsAsuumedSameObjectID(EdsSecObject id1, EdsSecObject id2)
+        private bool IsAssumedSameObjectID(EdsSecObject id1, EdsSecObject id2)
         {
             bool bRet = false;
             switch (id1)
@@ -881,9 +881,9 @@ namespace WeldaVia
             {
                 // Only the upper bound is checked, so index must not be negative. An entry that is
                 // already verified is not verified again, and 0 is returned for it.
-                if (index < m_thmbnailIdxListDISP.Count)
+                if (index < m_thumbnailIdxListDISP.Count)
                 {
-                    ThmbnailData thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[index]];
+                    ThumbnailData thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[index]];
 
                     // Not has verify result
                     if (!thumbnail.isVerified)
@@ -949,7 +949,7 @@ namespace WeldaVia
                                     int mergedIndex =0;
                                     for(;mergedIndex<validNum;mergedIndex++)
                                     {
-                                        if (true == IsAsuumedSameObjectID((EdsSecObject)result[mergedIndex].objectID, (EdsSecObject)nextobjectid))
+                                        if (true == IsAssumedSameObjectID((EdsSecObject)result[mergedIndex].objectID, (EdsSecObject)nextobjectid))
                                         {
                                             break;
                                         }
@@ -1017,7 +1017,7 @@ namespace WeldaVia
 
                 if (0 == err)
                 {
-                    ThmbnailData thumbnail = GetThumbnailDataFromPath(inFullPath);
+                    ThumbnailData thumbnail = GetThumbnailDataFromPath(inFullPath);
                     if (null != thumbnail)
                     {
                         // 有効矩形
@@ -1160,14 +1160,14 @@ namespace WeldaVia
             do
             {
                 while (string.Compare(
-                            Path.GetFileName(m_thmbnailListALL[pivot].fullPath)
-                            , Path.GetFileName(m_thmbnailListALL[list[left]].fullPath), true) > 0)
+                            Path.GetFileName(m_thumbnailListALL[pivot].fullPath)
+                            , Path.GetFileName(m_thumbnailListALL[list[left]].fullPath), true) > 0)
                 {
                     left++;
                 }
                 while (string.Compare(
-                        Path.GetFileName(m_thmbnailListALL[list[right]].fullPath)
-                        ,Path.GetFileName(m_thmbnailListALL[pivot].fullPath), true) > 0)
+                        Path.GetFileName(m_thumbnailListALL[list[right]].fullPath)
+                        ,Path.GetFileName(m_thumbnailListALL[pivot].fullPath), true) > 0)
                 {
                     right--;
                 }
@@ -1190,29 +1190,29 @@ namespace WeldaVia
             }
         }
 
-        //m_thmbnailListALL（すべてのサムネイル）から該当するModeのものをm_thmbnailIdxListDISP（サムネイルリストのインデックス）へ振り分ける
+        //m_thumbnailListALL（すべてのサムネイル）から該当するModeのものをm_thumbnailIdxListDISP（サムネイルリストのインデックス）へ振り分ける
         public void CreateDispThumbList()
         {
             int i;
-            ThmbnailData thumbnail;
+            ThumbnailData thumbnail;
             int dispItemcount;
             lock (this)
             {
-                // m_thmbnailIdxListDISP holds positions into m_thmbnailListALL, not entries. Any
+                // m_thumbnailIdxListDISP holds positions into m_thumbnailListALL, not entries. Any
                 // add, insert or delete on the full list shifts those positions, so this list must
                 // be rebuilt before display indices are used again.
-                m_thmbnailIdxListDISP.Clear();
-                m_thmbnailIdxListDISPNoSort.Clear();
+                m_thumbnailIdxListDISP.Clear();
+                m_thumbnailIdxListDISPNoSort.Clear();
 
 
-                for (i = 0; i < m_thmbnailListALL.Count; i++)
+                for (i = 0; i < m_thumbnailListALL.Count; i++)
                 {
-                    thumbnail = m_thmbnailListALL[i];
+                    thumbnail = m_thumbnailListALL[i];
                     switch(m_EnumImgViewMode)
                     {
                         case EnumImgViewMode.kEnumImgViewMode_All:
-                            m_thmbnailIdxListDISP.Add(i);
-                            m_thmbnailIdxListDISPNoSort.Add(i);
+                            m_thumbnailIdxListDISP.Add(i);
+                            m_thumbnailIdxListDISPNoSort.Add(i);
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyVerifyOK:
                             // Among entries that have verify data and are verified, exactly one of
@@ -1223,8 +1223,8 @@ namespace WeldaVia
                                 && thumbnail.verifyResult == 0
                             )
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyVerifyNG:
@@ -1232,8 +1232,8 @@ namespace WeldaVia
                                 && thumbnail.isVerified
                                 && thumbnail.verifyResult == 0xB006)
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyVerifyOutside:
@@ -1243,23 +1243,23 @@ namespace WeldaVia
                                 && thumbnail.verifyResult != 0xB006
                             )
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyNoVerify:
                             if (thumbnail.hasVerifyData
                                 && !thumbnail.isVerified)
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyEncrypto:
                             if (thumbnail.hasEncData)
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                         case EnumImgViewMode.kEnumImgViewMode_OnlyDecryptoOK:
@@ -1267,24 +1267,24 @@ namespace WeldaVia
                             // connected, this mode shows an empty list.
                             if (IsSameXMCID(thumbnail.hasEncData, thumbnail.image.XMCID))
                             {
-                                m_thmbnailIdxListDISP.Add(i);
-                                m_thmbnailIdxListDISPNoSort.Add(i);
+                                m_thumbnailIdxListDISP.Add(i);
+                                m_thumbnailIdxListDISPNoSort.Add(i);
                             }
                             break;
                     }
                 }
-                dispItemcount = m_thmbnailIdxListDISP.Count;
-                // Only the display list is sorted. m_thmbnailIdxListDISPNoSort keeps the filter
+                dispItemcount = m_thumbnailIdxListDISP.Count;
+                // Only the display list is sorted. m_thumbnailIdxListDISPNoSort keeps the filter
                 // order, which is the order files were added.
                 if (m_ThumbSortMode == EnumThumbSortMode.kEnumThumbSortMode_FileName && dispItemcount >= 1)
                 {
-                    SortThumbnailList(m_thmbnailIdxListDISP, 0, dispItemcount - 1);
+                    SortThumbnailList(m_thumbnailIdxListDISP, 0, dispItemcount - 1);
                 }
 
                 //範囲外にならないように　表示できない場合は1つ手前に移動する
-                if (m_index >= m_thmbnailIdxListDISP.Count)
+                if (m_index >= m_thumbnailIdxListDISP.Count)
                 {
-                    m_index = m_thmbnailIdxListDISP.Count - 1;
+                    m_index = m_thumbnailIdxListDISP.Count - 1;
                 }
                 if (m_index < 0)
                 {
@@ -1306,7 +1306,7 @@ namespace WeldaVia
             // value. A negative value is stored and then raised to 0.
             set
             { 
-                if (value < m_thmbnailIdxListDISP.Count)
+                if (value < m_thumbnailIdxListDISP.Count)
                 {
                     m_index = value;
                 }
@@ -1324,12 +1324,12 @@ namespace WeldaVia
             // is used by every current-entry accessor below.
             get
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1350,16 +1350,16 @@ namespace WeldaVia
             {
                 Bitmap bmp = null;
                 int i;
-                ThmbnailData thumbnail;
+                ThumbnailData thumbnail;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        i = m_thmbnailIdxListDISP[m_index];
-                        if (m_thmbnailListALL.Count > i)
+                        i = m_thumbnailIdxListDISP[m_index];
+                        if (m_thumbnailListALL.Count > i)
                         {
                             //タイミングによってここが入らないことがある。
-                            thumbnail = m_thmbnailListALL[i];
+                            thumbnail = m_thumbnailListALL[i];
                             bmp = thumbnail.image.Bitmap;
                             if (null == bmp)
                             {
@@ -1382,7 +1382,7 @@ namespace WeldaVia
             lock (this)
             {
                 // index must be a valid display position.
-                filename = Path.GetFileName(m_thmbnailListALL[m_thmbnailIdxListDISP[index]].fullPath);
+                filename = Path.GetFileName(m_thumbnailListALL[m_thumbnailIdxListDISP[index]].fullPath);
             }
             return filename;
         }
@@ -1393,12 +1393,12 @@ namespace WeldaVia
         {
             get
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1418,12 +1418,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1434,12 +1434,12 @@ namespace WeldaVia
             }
             set
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1456,12 +1456,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1472,12 +1472,12 @@ namespace WeldaVia
             }
             set
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1493,12 +1493,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1509,12 +1509,12 @@ namespace WeldaVia
             }
             set
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1532,12 +1532,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1554,12 +1554,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1576,12 +1576,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1598,12 +1598,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1614,12 +1614,12 @@ namespace WeldaVia
             }
             set
             {
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1635,12 +1635,12 @@ namespace WeldaVia
             get
             {
                 bool bRet = false;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1657,12 +1657,12 @@ namespace WeldaVia
             get
             {
                 uint dwRet = 0;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1678,12 +1678,12 @@ namespace WeldaVia
             get
             {
                 EdsSecVerifyResultDesc dwRet = m_tmpDesc;
-                ThmbnailData thumbnail = null;
+                ThumbnailData thumbnail = null;
                 lock (this)
                 {
-                    if (m_index >= 0 && m_thmbnailIdxListDISP.Count > m_index)
+                    if (m_index >= 0 && m_thumbnailIdxListDISP.Count > m_index)
                     {
-                        thumbnail = m_thmbnailListALL[m_thmbnailIdxListDISP[m_index]];
+                        thumbnail = m_thumbnailListALL[m_thumbnailIdxListDISP[m_index]];
                     }
                 }
                 if (null != thumbnail)
@@ -1709,13 +1709,13 @@ namespace WeldaVia
                 {
                     int i;
                     int cnt;
-                    ThmbnailData thumbnail;
+                    ThumbnailData thumbnail;
                     lock (this)
                     {
-                        cnt = m_thmbnailListALL.Count;
+                        cnt = m_thumbnailListALL.Count;
                         for (i = 0; i < cnt; i++)
                         {
-                            thumbnail = m_thmbnailListALL[i];
+                            thumbnail = m_thumbnailListALL[i];
                             thumbnail.decrypting = false;
                             if (thumbnail.isDecrypted)
                             {

@@ -358,7 +358,7 @@ namespace WeldaVia
 
 			Bitmap bitmap = m_mainController.ThumbnailBitmap;
 			item.Image = bitmap != null ? new Bitmap(bitmap) : null;
-			item.LabelNmae = m_mainController.FileNameFromIndex(e.index);
+			item.LabelName = m_mainController.FileNameFromIndex(e.index);
 			item.Selected = m_mainController.Select;
 			item.ItemFocused = m_mainController.Focus;
 			item.VerifyIcon = VerifyIcon();
@@ -487,7 +487,7 @@ namespace WeldaVia
 					{
 						sb.AppendLine("  " + MyVerifyResultMessage.VerifyResultStr(desc.result[i]));
 					}
-					if (image.IsMulitpleExposure)
+					if (image.IsMultipleExposure)
 					{
 						sb.AppendLine("  " + LocalizeString.String_VerifyErr_MultipleExposure);
 					}
@@ -608,7 +608,7 @@ namespace WeldaVia
 				return;
 			}
 			// カードが抜かれたらログアウトする
-			if (!m_cardDevice.ValidConnetion && m_mainController.LoginStatus)
+			if (!m_cardDevice.ValidConnection && m_mainController.LoginStatus)
 			{
 				m_mainController.LoginStatus = false;
 				RefreshList();
@@ -621,7 +621,7 @@ namespace WeldaVia
 		/// </summary>
 		private void UpdateCardCommands()
 		{
-			bool connected = m_cardDevice.ValidConnetion;
+			bool connected = m_cardDevice.ValidConnection;
 			bool login = m_mainController.LoginStatus;
 			if (!connected)
 			{

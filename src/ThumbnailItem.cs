@@ -45,7 +45,7 @@ namespace WeldaVia
             set { checkBox1.Text = value; }
 	}
 
-	public string LabelNmae
+	public string LabelName
 	{
 	    get { return label1.Text; }
             set
@@ -493,7 +493,7 @@ namespace WeldaVia
             bool ret = false;
             // フランス語、ドイツ語
             // Any regional culture of these languages counts, such as fr-FR or de-DE.
-            if (System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "fr" || System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "de") 
+            if (Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "fr" || Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "de") 
             {
                 ret = true;
             }

@@ -21,7 +21,7 @@ namespace WeldaVia
         // these should be overloaded
         public Control ToolTipArea { get { return null; } }
         public String FileIndex { get { return ""; } set { } }
-        public String LabelNmae { get { return ""; } set { } }
+        public String LabelName { get { return ""; } set { } }
         public bool Check { get { return false; } set { } }
         private bool selected;
         public bool Selected

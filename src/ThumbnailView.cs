@@ -172,7 +172,7 @@ namespace WeldaVia
          Browsable(true),
          RefreshProperties(RefreshProperties.Repaint),
          SettingsBindable(true)]
-        public int RowCountMaxmum {
+        public int RowCountMaximum {
             set{ this.rowCountMaxmum = value; }
             get{ return this.rowCountMaxmum; }
         }
@@ -334,7 +334,7 @@ namespace WeldaVia
             if(viewBreadth < 0 || itemBreadth == 0){
                 return;
             }
-            // Tiles across the breadth: at least 1, and at most RowCountMaxmum when that is
+            // Tiles across the breadth: at least 1, and at most RowCountMaximum when that is
             // non-zero. For example, (516 - 17) / 160 = 3.
             this.rowCount = viewBreadth / itemBreadth;
             if(this.rowCount == 0){

@@ -40,18 +40,18 @@ namespace WeldaVia.Tests
         {
             Reset();
             Assert.Equal(ErrorCode.kErr_DeviceNotFound, Device.CheckDeviceConnection());
-            Assert.False(Device.ValidConnetion);
+            Assert.False(Device.ValidConnection);
 
             string card = Card(NewFolder());
             File.AppendAllText(card, "inserted=no\n");
             Assert.Equal(ErrorCode.kErr_DeviceNoDisk, Device.CheckDeviceConnection());
-            Assert.False(Device.ValidConnetion);
+            Assert.False(Device.ValidConnection);
 
             Card(Path.GetDirectoryName(card), "none");
             Assert.Equal(ErrorCode.kErr_UnsupportedCard, Device.CheckDeviceConnection());
-            Assert.False(Device.ValidConnetion);
+            Assert.False(Device.ValidConnection);
             Assert.Equal(ErrorCode.kErr_UnsupportedCard, Device.CheckDeviceConnection());
-            Assert.False(Device.ValidConnetion);
+            Assert.False(Device.ValidConnection);
             Card(Path.GetDirectoryName(card));
             Assert.Equal(0u, Device.CheckDeviceConnection());
         }
@@ -73,11 +73,11 @@ namespace WeldaVia.Tests
                 Assert.NotEqual(0u, Device.CheckDeviceConnection());
                 Device.CheckDeviceConnection();
                 Assert.Equal(2, changes);
-                Assert.False(Device.ValidConnetion);
+                Assert.False(Device.ValidConnection);
                 File.WriteAllText(card, text);
                 Assert.Equal(0u, Device.CheckDeviceConnection());
                 Assert.Equal(3, changes);
-                Assert.True(Device.ValidConnetion);
+                Assert.True(Device.ValidConnection);
 
                 // two calls that lose the card before the next check still count as one change
                 File.Delete(card);

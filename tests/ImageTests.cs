@@ -92,7 +92,7 @@ namespace WeldaVia.Tests
             Assert.Equal("WGS-84", image.GPSMapDatNum);
             Assert.Equal("OK", image.GPSStatus);
             Assert.EndsWith("09:10:11", image.GPSTime);
-            Assert.True(image.IsMulitpleExposure);
+            Assert.True(image.IsMultipleExposure);
             Assert.True(image.MacData);
             Assert.False(image.EncData);
 
@@ -108,7 +108,7 @@ namespace WeldaVia.Tests
             EDSDKImage plain = new EDSDKImage(Shoot(dir, "plain.JPG", c => Encrypted(c)));
             plain.Initialize();
             Assert.False(plain.IsValidGPS);
-            Assert.False(plain.IsMulitpleExposure);
+            Assert.False(plain.IsMultipleExposure);
             Assert.False(plain.MacData);
             Assert.True(plain.EncData);
             Assert.Equal(Xmcid, plain.XMCID);

@@ -178,7 +178,7 @@ namespace WeldaVia.Tests
             File.WriteAllBytes(ng, data);
             using (MainForm form = Open(new[] { gps, ng }))
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 Current(mc, gps);
                 mc.Select = true;
                 Current(mc, ng);
@@ -192,7 +192,7 @@ namespace WeldaVia.Tests
                 args.index = mc.DispIndexFromFilePath(gps);
                 Assert.True((bool)TestSupport.Call(form, "thumbnailView1_RetrieveItem", View(form), args));
                 Assert.Equal(ThumbnailItem.EnumVerifyIcon.kVerifyIcon_VerifyOK, tile.VerifyIcon);
-                Assert.Equal("gps.JPG", tile.LabelNmae);
+                Assert.Equal("gps.JPG", tile.LabelName);
                 Assert.Equal(gps, args.toolTip);
                 args.index = mc.DispIndexFromFilePath(ng);
                 TestSupport.Call(form, "thumbnailView1_RetrieveItem", View(form), args);
@@ -285,7 +285,7 @@ namespace WeldaVia.Tests
             for (int i = 0; i < 6; i++) files.Add(Shoot(dir, i + ".JPG", Signed));
             using (MainForm form = Open(files.ToArray()))
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 mc.SelectAllThumbnail();
                 Messages(() => TestSupport.Call(form, "menuVerify_Click", null, EventArgs.Empty), "ProgressForm",
                     progress => ((Button)progress.Controls.Find("buttonCancel", true)[0]).PerformClick());
@@ -309,21 +309,21 @@ namespace WeldaVia.Tests
             Card(dir, "DVK");
             using (MainForm form = Open(new[] { enc }))
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 Assert.Equal(new[] { "Authentication of the confirmation card has not done." }, Messages(() => form.Login("operator", "1234")));
             }
             Reset();
             Card(dir, "OSK", 0);
             using (MainForm form = Open(new[] { enc }))
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 Assert.StartsWith("Authentication of the NORDEMEX card has not completed", Messages(() => form.Login("operator", "1234"))[0]);
             }
             Reset();
             Card(dir);
             using (MainForm form = Open(new[] { enc }))
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 Assert.Equal(new[] { "You can enter only numbers to the passwolrd." }, Messages(() => form.Login("operator", "12a4")));
                 Assert.Equal(new[] { "Incorrect" }, Messages(() => form.Login("operator", "9999")));
                 Assert.False(mc.LoginStatus);
@@ -350,7 +350,7 @@ namespace WeldaVia.Tests
             string card = Card(dir);
             using (MainForm form = Open())
             {
-                WaitFor(() => EDSSecCardDevice.Instance.ValidConnetion);
+                WaitFor(() => EDSSecCardDevice.Instance.ValidConnection);
                 Assert.Equal(new[] { "Failed authentication when retrieving user information." }, Messages(() => form.ChangePassword("operator", "1234", "5678", "5679")));
                 Assert.Equal(new[] { "Incorrect" }, Messages(() => form.ChangePassword("operator", "1111", "5678", "5678")));
                 Assert.Empty(Messages(() => form.ChangePassword("operator", "1234", "5678", "5678")));

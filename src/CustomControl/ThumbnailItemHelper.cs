@@ -117,7 +117,7 @@ namespace CustomControl
         /// <summary>
         /// 表示するラベルのテキストを取得または設定します。
         /// </summary>
-        public string LabelNmae
+        public string LabelName
         {
             get
             {

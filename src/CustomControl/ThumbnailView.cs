@@ -205,7 +205,7 @@ namespace CustomControl
         [SettingsBindable(true)]
         [RefreshProperties(RefreshProperties.Repaint)]
         [Description("並び方向に並べるアイテム数に制限を設ける時に最大数を指定します。")]
-        public int RowCountMaxmum
+        public int RowCountMaximum
         {
             get { return rowCountMaxmum; }
             set { rowCountMaxmum = value; }
@@ -822,7 +822,7 @@ namespace CustomControl
             if (thmCtrlList.Count != 0)
             {
                 // Number of items across one row or column. For example, a 500-pixel row length
-                // with 160-pixel items gives 3. It is never below 1, then capped by RowCountMaxmum
+                // with 160-pixel items gives 3. It is never below 1, then capped by RowCountMaximum
                 // (0 means no cap), then forced to 1 by IsValidForceOneColumn.
                 rowCount = rowLength / thumbnailRowLength;
                 if (rowCount == 0)
@@ -1086,7 +1086,7 @@ namespace CustomControl
                 // 0..Maximum-LargeChange. For example, index 7 with 3 per row and 180-pixel rows
                 // gives 360, which is clamped to 320 when the overflow is 320.
                 int advance = index / rowCount;
-                int activeScrollBarValue = thumbnailAdvanceLength * (int)advance;
+                int activeScrollBarValue = thumbnailAdvanceLength * advance;
                 if (activeScrollBarValue > activeScrollBar.Maximum - activeScrollBar.LargeChange)
                 {
                     activeScrollBarValue = activeScrollBar.Maximum - activeScrollBar.LargeChange;
