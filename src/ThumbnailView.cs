@@ -142,7 +142,7 @@ namespace WeldaVia
         /// <descritopn>
         /// 並べ方向に対してのアイテム数の最大数
         /// </descritopn>
-        private int rowCountMaxmum = 0;
+        private int rowCountMaximum = 0;
         /// <descritopn>
         /// スクロールした場合に移動すベきアイテム退避量
         /// </descritopn>
@@ -173,8 +173,8 @@ namespace WeldaVia
          RefreshProperties(RefreshProperties.Repaint),
          SettingsBindable(true)]
         public int RowCountMaximum {
-            set{ this.rowCountMaxmum = value; }
-            get{ return this.rowCountMaxmum; }
+            set{ this.rowCountMaximum = value; }
+            get{ return this.rowCountMaximum; }
         }
 
         /// <descritopn>
@@ -340,8 +340,8 @@ namespace WeldaVia
             if(this.rowCount == 0){
                 this.rowCount = 1;
             }
-            if(this.rowCountMaxmum != 0 && this.rowCount > this.rowCountMaxmum){
-                this.rowCount = this.rowCountMaxmum;
+            if(this.rowCountMaximum != 0 && this.rowCount > this.rowCountMaximum){
+                this.rowCount = this.rowCountMaximum;
             }
             // Rounds up, so 10 items in rows of 3 make 4 lines.
             int lines = this.itemCount / this.rowCount;
@@ -498,8 +498,8 @@ namespace WeldaVia
             if(this.rowCount == 0){
                 this.rowCount = 1;
             }
-            if(this.rowCountMaxmum != 0 && this.rowCount > this.rowCountMaxmum){
-                this.rowCount = this.rowCountMaxmum;
+            if(this.rowCountMaximum != 0 && this.rowCount > this.rowCountMaximum){
+                this.rowCount = this.rowCountMaximum;
             }
             int limit = viewLength;
             int used = 0;

@@ -60,7 +60,7 @@ namespace CustomControl
         /// <summary>
         /// 配置する行の最大数
         /// </summary>
-        private int rowCountMaxmum = 0;
+        private int rowCountMaximum = 0;
         /// <summary>
         /// 複数選択を行うかの設定
         /// </summary>
@@ -207,8 +207,8 @@ namespace CustomControl
         [Description("並び方向に並べるアイテム数に制限を設ける時に最大数を指定します。")]
         public int RowCountMaximum
         {
-            get { return rowCountMaxmum; }
-            set { rowCountMaxmum = value; }
+            get { return rowCountMaximum; }
+            set { rowCountMaximum = value; }
         }
 
         /// <summary>
@@ -829,9 +829,9 @@ namespace CustomControl
                 {
                     rowCount = 1;
                 }
-                if (rowCountMaxmum != 0 && rowCount > rowCountMaxmum)
+                if (rowCountMaximum != 0 && rowCount > rowCountMaximum)
                 {
-                    rowCount = rowCountMaxmum;
+                    rowCount = rowCountMaximum;
                 }
                 if (IsValidForceOneColumn)
                 {
