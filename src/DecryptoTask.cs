@@ -39,8 +39,6 @@ namespace WeldaVia
         /// </summary>
         public uint Execute()
         {
-            uint error = ErrorCode.kErr_None;
-
             if (ContextObject == null)
             {
                 // Same literal 1 as VerifyTask for a missing context.
@@ -64,9 +62,7 @@ namespace WeldaVia
                 return ErrorCode.kErr_None;       // 正常
             }
             // サムネイル復号
-            error = context.MainControllerObj.DecryptoThumbnail(context.FilePath);
-
-            return error;
+            return context.MainControllerObj.DecryptoThumbnail(context.FilePath);
         }
 
         /// <summary>

@@ -46,8 +46,6 @@ namespace WeldaVia
         /// </summary>
         public uint Execute()
         {
-            uint error = ErrorCode.kErr_None;
-
             // A missing context returns the literal 1 rather than an ErrorCode constant, so
             // callers must not treat any nonzero value as an SDK error.
             if (ContextObject == null)
@@ -72,9 +70,7 @@ namespace WeldaVia
                 context.MainControllerObj.DecryptoThumbnail(context.FilePath);
             }
             // 画像検証
-            error = context.MainControllerObj.VerifyImage(context.FilePath);
-
-            return error;
+            return context.MainControllerObj.VerifyImage(context.FilePath);
         }
 
         public ProcessCallbackEventArgs Args
