@@ -247,7 +247,6 @@ namespace WeldaVia
             imageInfo.EffectiveRect.size.width = 0;
             imageInfo.EffectiveRect.size.height = 0;
 
-            bool ret = false;
             UInt32 lErr = 0;
             IntPtr lMemStream = IntPtr.Zero;
             EDSDKOriginal.EdsRect srcRect;
@@ -653,13 +652,7 @@ namespace WeldaVia
                 EDSDKOriginal.EdsRelease(m_srcStream);
             m_srcStream = IntPtr.Zero;
 
-            lErr = 0;
-            if (lErr == 0)
-                ret = true;
-            else
-                ret = false;
-
-            return ret;
+            return true;
         }
 
         /// <summary>
