@@ -72,7 +72,7 @@ namespace WeldaVia
             public EdsSecVerifyResultDesc verifyResultDesc;
         }
 
-        private EdsSecVerifyResultDesc m_tmpDesc;
+        private EdsSecVerifyResultDesc m_emptyResultDesc;
 
         private MainController()
         {
@@ -87,7 +87,7 @@ namespace WeldaVia
 
             // An empty result with a count of 0 is returned by VerifyResultDesc when there is no
             // current entry.
-            m_tmpDesc.resultCount = 0;
+            m_emptyResultDesc.resultCount = 0;
 
             // This is one shared placeholder, returned for every entry that has no bitmap, so
             // callers must not dispose it.
@@ -1677,7 +1677,7 @@ namespace WeldaVia
         {
             get
             {
-                EdsSecVerifyResultDesc dwRet = m_tmpDesc;
+                EdsSecVerifyResultDesc desc = m_emptyResultDesc;
                 ThumbnailData thumbnail = null;
                 lock (this)
                 {
@@ -1688,9 +1688,9 @@ namespace WeldaVia
                 }
                 if (null != thumbnail)
                 {
-                    dwRet = thumbnail.verifyResultDesc;
+                    desc = thumbnail.verifyResultDesc;
                 }
-                return dwRet;
+                return desc;
             }
         }
 
