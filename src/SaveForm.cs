@@ -695,9 +695,9 @@ namespace WeldaVia
 		{
 			m_targetArray.Add(inPath);
 			int lastIndex = m_targetArray.Count-1;
-			string dstFileNameFullPath, dstFileNameStrippedLastHyphen;
-			DecryptoFilePath(lastIndex, out dstFileNameFullPath, out dstFileNameStrippedLastHyphen);
-			if (dstFileNameStrippedLastHyphen.Length >= MAX_PATH) {
+			string orgFullPath, saveFullPath;
+			DecryptoFilePath(lastIndex, out orgFullPath, out saveFullPath);
+			if (saveFullPath.Length >= MAX_PATH) {
 				m_targetArray.RemoveAt(lastIndex);
 			}
 		}
@@ -1305,7 +1305,7 @@ namespace WeldaVia
 		{
 			SaveForm _form = System.Windows.Forms.Control.FromHandle(inContext) as SaveForm;
 
-			bool _info = false;
+			bool _canceled = false;
 			string _orgFullPath, _saveFullPath;
 			int _count = _form.GetListCount();
 			for(int index = 0; index < _count; index++)
@@ -1383,8 +1383,8 @@ namespace WeldaVia
 				// Cancel is checked after the current file has been written and reported. A cancel
 				// during the decryption stops the DLL, and the file is then not written, so none is
 				// ever left half written.
-				_info = _form.IsProcessCanceled();
-				if (_info || err != 0)
+				_canceled = _form.IsProcessCanceled();
+				if (_canceled || err != 0)
 				{
 					_form.callbackCancelProcess(err);
 					return;
